@@ -1,0 +1,434 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
+using MarketplaceSchemas.Login;
+using MarketplaceSchemas.Order;
+using Modelos;
+using Newtonsoft.Json;
+using Microsoft.CSharp.RuntimeBinder;
+
+namespace Datos
+{
+	internal class Genericos
+	{
+		[DllImport("user32.dll")]
+		public static extern void ReleaseCapture();
+
+		[DllImport("user32.dll")]
+		public static extern void SendMessage(IntPtr hwnd, int wsmg, int wparam, int lparam);
+
+		public static string status = "";
+
+		public static void Actualiza_SQL(Parametros oParametros, string qwerty0)
+		{
+			string[] array = new string[10];
+			try
+			{
+				array[0] = "Password = ";
+				array[1] = oParametros.PasswordSQL;
+				array[2] = "; Persist Security Info = True; User ID = ";
+				array[3] = oParametros.UsuarioSQL;
+				array[4] = "; Initial Catalog = ";
+				array[5] = oParametros.BDD;
+				array[6] = "; Data Source = ";
+				array[7] = oParametros.ServidorSQL;
+				array[8] = "\\";
+				array[9] = oParametros.InstanciaSQL;
+				using (var sqlConnection = new SqlConnection(string.Concat(array)))
+				{
+					sqlConnection.Open();
+					using (var sqlCommand = new SqlCommand(qwerty0, sqlConnection))
+					{
+						sqlCommand.ExecuteNonQuery();
+						sqlCommand.Dispose();
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+			}
+		}
+
+		public static string Lectura_SQL(Parametros oParametros, string qwerty0, string campo)
+		{
+			var result = "";
+			try
+			{
+				var num = 0;
+				var array = new string[10];
+				array[0] = "Password = ";
+				array[1] = oParametros.PasswordSQL;
+				array[2] = "; Persist Security Info = True; User ID = ";
+				array[3] = oParametros.UsuarioSQL;
+				array[4] = "; Initial Catalog = ";
+				array[5] = oParametros.BDD;
+				array[6] = "; Data Source = ";
+				array[7] = oParametros.ServidorSQL;
+				array[8] = "\\";
+				array[9] = oParametros.InstanciaSQL;
+				using (var sqlConnection = new SqlConnection(string.Concat(array)))
+				{
+					sqlConnection.Open();
+					using (var sqlCommand = new SqlCommand(qwerty0, sqlConnection))
+					{
+						using (var sqlDataReader = sqlCommand.ExecuteReader())
+						{
+							while (sqlDataReader.Read())
+							{
+								if (num == 0)
+								{
+									result = Convert.ToString(sqlDataReader[campo]).Replace(" ", "");
+								}
+								else
+								{
+									result = result + "," + Convert.ToString(sqlDataReader[campo]).Replace(" ", "");
+								}
+
+								num++;
+							}
+						}
+					}
+
+					sqlConnection.Close();
+				}
+			}
+			catch (Exception ex)
+			{
+				result = "#";
+			}
+
+			return result;
+		}
+
+		public static string Lee_ParametrosComercial(Parametros oParametros, ref Configura oConfigura)
+		{
+			var result = "";
+			try
+			{
+				var array = new string[10];
+				array[0] = "Password = ";
+				array[1] = oParametros.PasswordSQL;
+				array[2] = "; Persist Security Info = True; User ID = ";
+				array[3] = oParametros.UsuarioSQL;
+				array[4] = "; Initial Catalog = ";
+				array[5] = oParametros.BDD;
+				array[6] = "; Data Source = ";
+				array[7] = oParametros.ServidorSQL;
+				array[8] = "\\";
+				array[9] = oParametros.InstanciaSQL;
+				using (var sqlConnection = new SqlConnection(string.Concat(array)))
+				{
+					sqlConnection.Open();
+					using (var sqlCommand = new SqlCommand(
+						"SELECT TOP 1 CNUMIMPUESTOIVA, CPRECIOSCONIVA, CDECIMALESPRECIOVENTA, CDECIMALESUNIDADES, CRFCEMPRESA FROM admParametros",
+						sqlConnection))
+					{
+						using (var sqlDataReader = sqlCommand.ExecuteReader())
+						{
+							while (sqlDataReader.Read())
+							{
+								oConfigura.DecimalesPrecioVenta = Convert.ToInt16(sqlDataReader["CDECIMALESPRECIOVENTA"]);
+								oConfigura.NumImpuestoIVA = Convert.ToInt16(sqlDataReader["CNUMIMPUESTOIVA"]);
+								oConfigura.DecimalesUnidades = Convert.ToInt16(sqlDataReader["CDECIMALESUNIDADES"]);
+								oConfigura.PreciosconIVA = Convert.ToInt16(sqlDataReader["CPRECIOSCONIVA"]);
+								oConfigura.RFCEmisor = sqlDataReader["CRFCEMPRESA"].ToString();
+							}
+						}
+					}
+
+					sqlConnection.Close();
+				}
+			}
+			catch (Exception ex)
+			{
+				result = "#";
+			}
+
+			return result;
+		}
+
+		public static OrderModel[] Lectura_WEB(Parametros oParametros, Configura oConfigura, string bitacoraProceso,
+			int tipo)
+		{
+			var text = "";
+			var text2 = "";
+			LoginResponse loginResponse;
+			var array = new OrderModel[0];
+			if (oConfigura.ENCRIPTA == 0)
+			{
+				text = string.Concat("{\"email\":\"", oParametros.email, "\",");
+				text = string.Concat(text, "\"password\":\"", oParametros.password, "\"  }");
+			}
+			else
+			{
+				text = string.Concat("{\"email\":\"", EncryptAES(oParametros.email), "\",");
+				text = string.Concat(text, "\"password\":\"", EncryptAES(oParametros.password), "\"  }");
+			}
+
+			text2 = API_CONTPAQi(oParametros, "authorizations", false, "POST", bitacoraProceso, text);
+			if (text2 == "")
+			{
+				fImprimeBitacora(bitacoraProceso, "No fue posible conectarse a la tienda", "0");
+				return array;
+			}
+
+			loginResponse = JsonConvert.DeserializeObject<LoginResponse>(text2);
+			if (loginResponse.Status != "success")
+			{
+				fImprimeBitacora(bitacoraProceso, "Error al generar token", "0");
+				fImprimeBitacora(bitacoraProceso, loginResponse.Status, "0");
+				fImprimeBitacora(bitacoraProceso, loginResponse.Description, "0");
+				return array;
+			}
+
+			oParametros.Bearer = loginResponse.TokenBearer;
+			if (tipo == 0)
+			{
+				text2 = API_CONTPAQi(oParametros, "orders", true, "GET", bitacoraProceso, "");
+			}
+			else
+			{
+				text2 = API_CONTPAQi(oParametros, "cfdi-orders", true, "GET", bitacoraProceso, "");
+			}
+
+			if (text2 == "")
+			{
+				return array;
+			}
+
+			array = JsonConvert.DeserializeObject<OrderModel[]>(text2);
+			return array;
+		}
+
+		public static string API_CONTPAQi(Parametros oParametros, string ruta, bool Token, string Metodo,
+			string bitacora, string json)
+		{
+			var httpWebRequest =
+				(HttpWebRequest)WebRequest.Create(oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) +
+				                                  ruta);
+			httpWebRequest.ContentType = "application/json; charset=utf-8";
+			httpWebRequest.Method = Metodo;
+			httpWebRequest.ContinueTimeout = 100000;
+			httpWebRequest.Timeout = 15000;
+			if (Token)
+			{
+				httpWebRequest.Headers["Authorization"] = "Bearer " + oParametros.Bearer;
+				if (json.Length == 0)
+				{
+					httpWebRequest.ContentLength = 0L;
+				}
+			}
+
+			var result = "";
+			try
+			{
+				if (json != "")
+				{
+					using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
+					{
+						streamWriter.Write(json);
+						streamWriter.Flush();
+					}
+				}
+
+				using (var streamReader =
+					new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream()))
+				{
+					result = Convert.ToString(streamReader.ReadToEnd());
+				}
+
+				return result;
+			}
+			catch (Exception ex)
+			{
+				fImprimeBitacora(bitacora,
+					Convert.ToString(ex).Replace("Usuario Ejemplo\\Zoho Docs", "Ruta"), "0");
+				return "";
+			}
+		}
+
+		public static Documentos ActualizaEcommerce(Parametros oParametros, Documentos oDocumentos,
+			Configura oConfigura, int tipo, string bitacora)
+		{
+			var sb = new StringBuilder(new string('\0', 12));
+			var stringBuilder = new StringBuilder(new string('\0', 14));
+			var orderCFDIRequest = new MarketplaceSchemas.CFDI.OrderCFDIRequest();
+			var orderUpdateRequest = new MarketplaceSchemas.Order.OrderUpdateRequest();
+			if (tipo == 0)
+			{
+				SDK_Comercial.fLeeDatoDocumento("cRFC", stringBuilder, ref SDK_Comercial.lError);
+				oDocumentos.RFCReceptor = stringBuilder.ToString();
+				orderCFDIRequest.RFCEmisor = oConfigura.RFCEmisor;
+				orderCFDIRequest.RFCReceptor = oDocumentos.RFCReceptor;
+				orderCFDIRequest.Publish = true;
+				orderCFDIRequest.OrderId = Convert.ToInt32(oDocumentos.ID);
+				orderCFDIRequest.Invoice = oDocumentos.Folio;
+				orderCFDIRequest.Serie = oDocumentos.Serie;
+				orderCFDIRequest.DateEndPublish = DateTime.Now;
+				orderCFDIRequest.UUID = "00000000-0000-0000-0000-000000000000";
+				if (oParametros.Timbrar == "1")
+				{
+					oDocumentos.xML = oParametros.DirectorioEmpresa +
+					                  "\\XML_SDK\\" + oDocumentos.Serie + oDocumentos.Folio + ".xml";
+					SDK_Comercial.fDocumentoUUID(oParametros.Factura, oDocumentos.Serie,
+						Convert.ToDouble(oDocumentos.Folio), sb);
+					oDocumentos.UUID = sb.ToString();
+					orderCFDIRequest.UUID = oDocumentos.UUID;
+					orderCFDIRequest.XML = File.ReadAllText(oDocumentos.xML);
+				}
+
+				var content = new StringContent(JsonConvert.SerializeObject(orderCFDIRequest), Encoding.UTF8,
+					"application/json");
+				using (var httpClient = new HttpClient())
+				{
+					httpClient.DefaultRequestHeaders.Authorization =
+						new global::System.Net.Http.Headers.AuthenticationHeaderValue("Bearer",
+							oParametros.Bearer);
+					var text = oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + "cfdi-orders/update";
+					var orderCFDIResponse = JsonConvert
+						.DeserializeObject<MarketplaceSchemas.CFDI.OrderCFDIResponse>(httpClient.PutAsync(text, content)
+							.Result.Content.ReadAsStringAsync().Result);
+					if (!orderCFDIResponse.IsSuccess)
+					{
+						fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + orderCFDIResponse.Message,
+							"0");
+						oDocumentos.Error = "99999";
+					}
+					else
+					{
+						fImprimeBitacora(bitacora,
+							string.Concat("El documento ", oDocumentos.Serie, oDocumentos.Folio,
+								" fue sincronizado con la Orden ", oDocumentos.ID), "0");
+						oDocumentos.Error = "0";
+					}
+				}
+			}
+			else
+			{
+				orderUpdateRequest.OrderIdList = new string[1] { oDocumentos.ID };
+				var content2 = new StringContent(JsonConvert.SerializeObject(orderUpdateRequest), Encoding.UTF8,
+					"application/json");
+				using (var httpClient2 = new HttpClient())
+				{
+					httpClient2.DefaultRequestHeaders.Authorization =
+						new global::System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", oParametros.Bearer);
+					var text2 = oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + "orders/processed";
+					dynamic val = JsonConvert.DeserializeObject<dynamic>(httpClient2.PutAsync(text2, content2).Result
+						.Content.ReadAsStringAsync().Result);
+					if (!val.actionSuccess.Value)
+					{
+						fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + val.Message, "0");
+						oDocumentos.Error = "99999";
+					}
+					else
+					{
+						fImprimeBitacora(bitacora,
+							string.Concat("El documento ", oDocumentos.Serie, oDocumentos.Folio,
+								" fue sincronizado con la Orden ", oDocumentos.ID), "0");
+						oDocumentos.Error = "0";
+					}
+				}
+			}
+
+			return oDocumentos;
+		}
+
+		public static void fImprimeBitacora(string bitacora, string mensaje, string lError)
+		{
+			var sb = new StringBuilder(new string('\0', 1000));
+			var streamWriter = File.AppendText(bitacora);
+			if (lError != "0")
+			{
+				SDK_Comercial.fError(Convert.ToInt32(lError), sb, 1000);
+				streamWriter.WriteLine(mensaje);
+				streamWriter.WriteLine("Error: " + sb);
+			}
+			else
+			{
+				sb.Clear();
+				streamWriter.WriteLine(mensaje);
+			}
+
+			streamWriter.WriteLine("");
+			streamWriter.Close();
+		}
+
+		public static string Encriptar(string texto)
+		{
+			try
+			{
+				var text = "<CLAVE_3DES>";
+				var key = new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(text));
+				new MD5CryptoServiceProvider().Clear();
+				var bytes = Encoding.UTF8.GetBytes(texto);
+				var tripleDESCryptoServiceProvider = new TripleDESCryptoServiceProvider();
+				tripleDESCryptoServiceProvider.Key = key;
+				tripleDESCryptoServiceProvider.Mode = CipherMode.ECB;
+				tripleDESCryptoServiceProvider.Padding = PaddingMode.PKCS7;
+				var value = tripleDESCryptoServiceProvider.CreateEncryptor().TransformFinalBlock(bytes, 0,
+					bytes.Length);
+				tripleDESCryptoServiceProvider.Clear();
+				texto = Convert.ToBase64String(value, 0, value.Length);
+			}
+			catch (Exception ex)
+			{
+			}
+
+			return texto;
+		}
+
+		public static string Desencriptar(string textoEncriptado)
+		{
+			try
+			{
+				var text = "<CLAVE_3DES>";
+				var key = new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(text));
+				new MD5CryptoServiceProvider().Clear();
+				var array = Convert.FromBase64String(textoEncriptado);
+				var tripleDESCryptoServiceProvider = new TripleDESCryptoServiceProvider();
+				tripleDESCryptoServiceProvider.Key = key;
+				tripleDESCryptoServiceProvider.Mode = CipherMode.ECB;
+				tripleDESCryptoServiceProvider.Padding = PaddingMode.PKCS7;
+				var value = tripleDESCryptoServiceProvider.CreateDecryptor().TransformFinalBlock(array, 0,
+					array.Length);
+				tripleDESCryptoServiceProvider.Clear();
+				textoEncriptado = Encoding.UTF8.GetString(value);
+			}
+			catch (Exception ex)
+			{
+			}
+
+			return textoEncriptado;
+		}
+
+		public static string EncryptAES(string plainText)
+		{
+			var text = "<CLAVE_AES>";
+			var array = SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes(text));
+			var array2 = new byte[16];
+			var aes = Aes.Create();
+			aes.Mode = CipherMode.ECB;
+			var array3 = new byte[32];
+			Array.Copy(array, 0, array3, 0, 32);
+			aes.Key = array3;
+			aes.IV = array2;
+			var memoryStream = new MemoryStream();
+			var transform = aes.CreateEncryptor();
+			var cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
+			var bytes = Encoding.ASCII.GetBytes(plainText);
+			cryptoStream.Write(bytes, 0, bytes.Length);
+			cryptoStream.FlushFinalBlock();
+			var array4 = memoryStream.ToArray();
+			memoryStream.Close();
+			cryptoStream.Close();
+			return Convert.ToBase64String(array4, 0, array4.Length);
+		}
+	}
+}
