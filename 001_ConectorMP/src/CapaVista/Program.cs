@@ -1,5 +1,5 @@
 using Datos;
-using Modelos;
+using ConectorMP.Modelos;
 using Newtonsoft.Json;
 using System;
 using System.IO;

@@ -99,4 +99,41 @@ namespace MarketplaceSchemas.Order
         public double AmountInCurrencyOfOrigin { get; set; }
 
     }
+
+    /// <summary>
+    /// Datos del cliente de la orden: fiscales, domicilio fiscal y de envío.
+    /// </summary>
+    public class CustomerModelInfo
+    {
+        public string ClientCode { get; set; }
+        public string Fullname { get; set; }
+        public string Rfc { get; set; }
+        public string Email { get; set; }
+        public string Phone { get; set; }
+        public int CountryId { get; set; }
+        public string Country { get; set; }
+        public string State { get; set; }
+        public string Municipality { get; set; }
+        public string City { get; set; }
+        public string Colony { get; set; }
+        public string Street { get; set; }
+        public string ExternalNumber { get; set; }
+        public string InteriorNumber { get; set; }
+        public string PostalCode { get; set; }
+        public string ShippingStreet { get; set; }
+        public string ShippingPostalCode { get; set; }
+    }
+
+    /// <summary>
+    /// Renglón de la orden: producto, cantidad, precios sin y con impuesto, y descuento.
+    /// </summary>
+    public class OrderModelProduct
+    {
+        public string ProductSku { get; set; }
+        public string ProductName { get; set; }
+        public double Quantity { get; set; }
+        public double UnitPrice { get; set; }
+        public double UnitPriceIncTax { get; set; }
+        public double Discount { get; set; }
+    }
 }

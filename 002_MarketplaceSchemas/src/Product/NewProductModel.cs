@@ -91,4 +91,11 @@ namespace MarketplaceSchemas.Product
         public bool IsSuccess { get; set; }
         public string Message { get; set; }
     }
+
+    /// <summary>
+    /// Dimensiones del paquete a enviar; nada del programa lee aún sus medidas.
+    /// </summary>
+    public class ProductDimensions
+    {
+    }
 }

@@ -123,7 +123,7 @@ namespace ConectorMP
                 oParametros = JsonConvert.DeserializeObject<Parametros>(file.ReadToEnd());
             }
             oParametros.URL = oParametros.URL.GetUrl(true);
-            GeneraToken = Genericos.API_BriteVex(oParametros, "authorizations-external", false, "POST", bitacora, postDataString);
+            GeneraToken = Genericos.API_CONTPAQi(oParametros, "authorizations-external", false, "POST", bitacora, postDataString);
 
             // An empty response means the API could not be reached. The exception goes up to the
             // static constructor's handler.
@@ -144,7 +144,7 @@ namespace ConectorMP
             // The bearer token from the login authorizes the following settings request.
             oParametros.Bearer = respuestaLogin.TokenBearer;
 
-            Respuesta = JsonConvert.DeserializeObject<Setting[]>(Genericos.API_BriteVex(oParametros, "GetSettingFenreto", false, "GET", bitacora, ""));
+            Respuesta = JsonConvert.DeserializeObject<Setting[]>(Genericos.API_CONTPAQi(oParametros, "GetSettingFenreto", false, "GET", bitacora, ""));
 
 
             // Settings are matched by exact name. Only the first three comma-separated scopes are

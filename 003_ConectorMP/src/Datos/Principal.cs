@@ -1,4 +1,3 @@
-using MarketplaceSchemas.Invoice;
 using MarketplaceSchemas.Order;
 using Microsoft.Win32;
 using Newtonsoft.Json;
