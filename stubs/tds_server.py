@@ -121,7 +121,7 @@ class Session(socketserver.BaseRequestHandler):
             packet += 1
 
     def handle(self):
-        self.db = None
+        self.path = None
         try:
             while True:
                 kind, data = self.read_message()
@@ -138,9 +138,8 @@ class Session(socketserver.BaseRequestHandler):
                     self.send(0x04, token_done(0x20))
                 else:
                     self.send(0x04, token_error(8009, "Request type not supported by this server") + token_done(0x02))
-        finally:
-            if self.db:
-                self.db.close()
+        except ConnectionError:
+            pass
 
     def prelogin(self):
         options = [(0x00, bytes([15, 0, 0x07, 0xD0, 0, 0])), (0x01, b"\x02"), (0x02, b"\x00"), (0x03, b""), (0x04, b"\x00")]
@@ -164,7 +163,7 @@ class Session(socketserver.BaseRequestHandler):
         if not catalog or not os.path.isfile(path):
             self.send(0x04, token_error(4060, 'Cannot open database "%s" requested by the login. The login failed.' % catalog, 11) + token_done(0x02))
             return False
-        self.db = sqlite3.connect(path, timeout=15, isolation_level=None, check_same_thread=False)
+        self.path = path
         ack = b"\x01" + bytes([0x74, 0x00, 0x00, 0x04]) + b_varchar("Microsoft SQL Server") + bytes([15, 0, 0x07, 0xD0])
         self.send(0x04, env_change(1, b_varchar(catalog), b_varchar("master")) + env_change(7, bytes([5]) + COLLATION)
                   + env_change(4, b_varchar("4096"), b_varchar("4096")) + b"\xAD" + struct.pack("<H", len(ack)) + ack + token_done())
@@ -175,10 +174,17 @@ class Session(socketserver.BaseRequestHandler):
         text = data[headers if 4 <= headers <= len(data) else 0:].decode("utf-16-le", "replace")
         todo = statements(text)
         out = bytearray()
+        db = sqlite3.connect(self.path, timeout=15, isolation_level=None)
+        try:
+            return self.run(db, todo, out)
+        finally:
+            db.close()
+
+    def run(self, db, todo, out):
         for i, sql in enumerate(todo):
             more = 0x01 if i < len(todo) - 1 else 0
             try:
-                cur = self.db.execute(to_sqlite(sql))
+                cur = db.execute(to_sqlite(sql))
                 if cur.description:
                     rows = cur.fetchall()
                     out += result_set([d[0] for d in cur.description], rows) + token_done(0x10 | more, 0xC1, len(rows))
