@@ -20,8 +20,22 @@ namespace ConectorMP.Tests
 
         public static string Salida => System.AppDomain.CurrentDomain.BaseDirectory;
 
+        /// <summary>
+        /// The program reads Parametros\Parametros.json and writes Bitacora\ beside its executable
+        /// (Application.StartupPath); under the test host that is the host's folder, so both are
+        /// linked there from the test output.
+        /// </summary>
+        public static void JuntoAlEjecutable()
+        {
+            var inicio = System.Windows.Forms.Application.StartupPath;
+            foreach (var carpeta in new[] { "Parametros", "Bitacora" })
+                if (!Directory.Exists(Path.Combine(inicio, carpeta)))
+                    System.Diagnostics.Process.Start("ln", "-sfn \"" + Path.Combine(Salida, carpeta) + "\" \"" + Path.Combine(inicio, carpeta) + "\"").WaitForExit();
+        }
+
         public static Parametros Nueva(string catalogo)
         {
+            JuntoAlEjecutable();
             var carpeta = Path.Combine(DirectorioBase, catalogo);
             Directory.CreateDirectory(carpeta);
             File.Delete(Path.Combine(carpeta, SDK_Comercial.ArchivoEmpresa));

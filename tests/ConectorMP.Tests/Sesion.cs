@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.IdentityModel.Tokens.Jwt;
+using System.IO;
+using System.Linq;
+using ConectorMP.Helpers;
+using Microsoft.Identity.Client;
+
+namespace ConectorMP.Tests
+{
+    /// <summary>Signs in as the main window's sign-in button does, through the sign-in and browser stand-ins.</summary>
+    static class Sesion
+    {
+        static Sesion()
+        {
+            Empresa.JuntoAlEjecutable();
+        }
+
+        public static void Inicia()
+        {
+            LoginFenreto.PublicClientApp.AcquireTokenInteractive(LoginFenreto.ApiScopes).WithUseEmbeddedWebView(false)
+                .ExecuteAsync().GetAwaiter().GetResult();
+        }
+
+        public static void Cierra()
+        {
+            var app = LoginFenreto.PublicClientApp;
+            foreach (var cuenta in app.GetAccountsAsync().Result.ToList())
+                app.RemoveAsync(cuenta).Wait();
+            File.Delete(TokenCacheHelper.CacheFilePath);
+        }
+
+        public static Dictionary<string, string> Claims(string token)
+        {
+            return new JwtSecurityTokenHandler().ReadJwtToken(token).Claims.ToDictionary(c => c.Type, c => c.Value);
+        }
+    }
+}
