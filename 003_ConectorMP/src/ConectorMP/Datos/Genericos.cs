@@ -253,7 +253,7 @@ namespace ConectorMP.Datos
             StringBuilder cRFCReceptor = new StringBuilder();
             OrderCFDIRequest request = new OrderCFDIRequest();
             OrderUpdateRequest requestUpdate = new OrderUpdateRequest();
-            if (tipo == 1)
+            if (tipo == 0)
             {
               
               
