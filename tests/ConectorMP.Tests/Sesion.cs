@@ -29,6 +29,25 @@ namespace ConectorMP.Tests
             File.Delete(TokenCacheHelper.CacheFilePath);
         }
 
+        /// <summary>Runs the action, closing each message box it shows; gives how many it showed.</summary>
+        public static List<string> CierraMensajes(System.Action accion)
+        {
+            var mensajes = new List<string>();
+            var reloj = new System.Windows.Forms.Timer { Interval = 300 };
+            reloj.Tick += (s, e) =>
+            {
+                foreach (var forma in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
+                {
+                    mensajes.Add(forma.GetType().Name);
+                    forma.Close();
+                }
+            };
+            reloj.Start();
+            try { accion(); }
+            finally { reloj.Stop(); }
+            return mensajes;
+        }
+
         public static Dictionary<string, string> Claims(string token)
         {
             return new JwtSecurityTokenHandler().ReadJwtToken(token).Claims.ToDictionary(c => c.Type, c => c.Value);
