@@ -278,6 +278,22 @@ public static class SDK_Comercial
         r.Valores.Clear();
     }
 
+    /// <summary>Runs an insert; when it answers 0 the record stands on the new row, whose id it gives.</summary>
+    static int Alta(Registro r, out int id, Func<int> inserta)
+    {
+        long nuevo = 0;
+        var resultado = Ejecuta(() =>
+        {
+            var error = inserta();
+            if (error != 0) return error;
+            Limpia(r);
+            r.Id = nuevo = Convert.ToInt64(Escalar("SELECT last_insert_rowid()"));
+            return 0;
+        });
+        id = (int)nuevo;
+        return resultado;
+    }
+
     static int Busca(Registro r, string where, params object[] valores)
     {
         return Ejecuta(() =>
@@ -379,8 +395,7 @@ public static class SDK_Comercial
     public static int fAltaCteProv(ref int idCliente, ref tClientesProv datos)
     {
         var d = datos;
-        int id = 0;
-        var resultado = Ejecuta(() =>
+        var resultado = Alta(cliente, out idCliente, () =>
         {
             if (string.IsNullOrEmpty(d.cCodigoCliente)) return ErrCampo;
             if (Escalar("SELECT 1 FROM admClientes WHERE CCODIGOCLIENTE = @p0", d.cCodigoCliente) != null) return ErrDuplicado;
@@ -390,12 +405,8 @@ public static class SDK_Comercial
                 "CESTATUS, CIDMONEDA, CIDMONEDA2) VALUES (@p0, @p1, @p2, @p3, @p4, 1, @p5, @p5)",
                 d.cCodigoCliente, d.cRazonSocial, d.cRFC, Fecha(d.cFechaAlta), d.cTipoCliente, moneda))
                 cmd.ExecuteNonQuery();
-            Limpia(cliente);
-            cliente.Id = Convert.ToInt64(Escalar("SELECT last_insert_rowid()"));
-            id = (int)cliente.Id;
             return 0;
         });
-        idCliente = id;
         return resultado;
     }
 
@@ -441,8 +452,7 @@ public static class SDK_Comercial
     public static int fAltaProducto(ref int idProducto, ref tProducto datos)
     {
         var d = datos;
-        int id = 0;
-        var resultado = Ejecuta(() =>
+        var resultado = Alta(producto, out idProducto, () =>
         {
             if (string.IsNullOrEmpty(d.cCodigoProducto)) return ErrCampo;
             if (Escalar("SELECT 1 FROM admProductos WHERE CCODIGOPRODUCTO = @p0", d.cCodigoProducto) != null) return ErrDuplicado;
@@ -450,12 +460,8 @@ public static class SDK_Comercial
                 "CFECHAALTAPRODUCTO, CSTATUSPRODUCTO, CPRECIO1) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
                 d.cCodigoProducto, d.cNombreProducto, d.cTipoProducto, Fecha(d.cFechaAltaProducto), d.cStatusProducto, d.cPrecio1))
                 cmd.ExecuteNonQuery();
-            Limpia(producto);
-            producto.Id = Convert.ToInt64(Escalar("SELECT last_insert_rowid()"));
-            id = (int)producto.Id;
             return 0;
         });
-        idProducto = id;
         return resultado;
     }
 
@@ -479,8 +485,7 @@ public static class SDK_Comercial
     public static int fAltaDocumento(ref int idDocumento, ref tDocumento datos)
     {
         var d = datos;
-        int id = 0;
-        var resultado = Ejecuta(() =>
+        var resultado = Alta(documento, out idDocumento, () =>
         {
             var concepto = Fila("SELECT * FROM admConceptos WHERE CCODIGOCONCEPTO = @p0", d.aCodConcepto ?? "");
             if (concepto == null) return ErrConcepto;
@@ -497,14 +502,15 @@ public static class SDK_Comercial
                 "CIDCLIENTEPROVEEDOR, CRAZONSOCIAL, CRFC, CIDMONEDA, CREFERENCIA, CAFECTADO, CTOTAL) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, 1, 0)",
                 idConcepto, serie, folio, Fecha(d.aFecha), cte["CIDCLIENTEPROVEEDOR"], cte["CRAZONSOCIAL"], cte["CRFC"], d.aNumMoneda, d.aReferencia))
                 cmd.ExecuteNonQuery();
-            Limpia(documento);
-            documento.Id = Convert.ToInt64(Escalar("SELECT last_insert_rowid()"));
-            using (var cmd = Comando("INSERT INTO admFoliosDigitales (CIDDOCTO, CSERIE, CFOLIO, CESTADO) VALUES (@p0, @p1, @p2, 1)", documento.Id, serie, folio))
-                cmd.ExecuteNonQuery();
-            id = (int)documento.Id;
             return 0;
         });
-        idDocumento = id;
+        if (resultado == 0)
+            resultado = Ejecuta(() =>
+            {
+                using (var cmd = Comando("INSERT INTO admFoliosDigitales (CIDDOCTO, CSERIE, CFOLIO, CESTADO) SELECT CIDDOCUMENTO, CSERIEDOCUMENTO, CFOLIO, 1 FROM admDocumentos WHERE CIDDOCUMENTO = @p0", documento.Id))
+                    cmd.ExecuteNonQuery();
+                return 0;
+            });
         return resultado;
     }
 
@@ -545,8 +551,7 @@ public static class SDK_Comercial
     public static int fAltaMovimiento(int idDocumento, ref int idMovimiento, ref tMovimiento datos)
     {
         var d = datos;
-        int id = 0;
-        var resultado = Ejecuta(() =>
+        var resultado = Alta(movimiento, out idMovimiento, () =>
         {
             if (Escalar("SELECT 1 FROM admDocumentos WHERE CIDDOCUMENTO = @p0", idDocumento) == null) return ErrNoEncontrado;
             var idProducto = Escalar("SELECT CIDPRODUCTO FROM admProductos WHERE CCODIGOPRODUCTO = @p0", d.aCodProdSer ?? "");
@@ -558,13 +563,10 @@ public static class SDK_Comercial
                 "CUNIDADES, CPRECIO, CNETO) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
                 idDocumento, numero, idProducto, idAlmacen, d.aUnidades, d.aPrecio, d.aUnidades * d.aPrecio))
                 cmd.ExecuteNonQuery();
-            Limpia(movimiento);
-            movimiento.Id = Convert.ToInt64(Escalar("SELECT last_insert_rowid()"));
-            Totaliza(idDocumento);
-            id = (int)movimiento.Id;
             return 0;
         });
-        idMovimiento = id;
+        if (resultado == 0)
+            resultado = Ejecuta(() => { Totaliza(idDocumento); return 0; });
         return resultado;
     }
 
