@@ -24,9 +24,10 @@ if [ ! -f "$stubs/run/signin.pem" ]; then
     printf "subjectAltName=DNS:localhost,IP:127.0.0.1\nextendedKeyUsage=serverAuth\n" >signin.ext
     openssl x509 -req -in signin.csr -CA ca.crt -CAkey ca.key -CAcreateserial -days 3650 -extfile signin.ext -out signin.crt
     cat signin.crt signin.key >signin.pem ) 2>/dev/null
-  # Mono trusts the CA from its user store; a second sync settles a CA made anew under the same name.
-  for _ in 1 2; do cert-sync --quiet --user "$stubs/run/ca.crt" >/dev/null; done
 fi
+# Mono trusts the CA from its user store, which holds only the last CA synced (another checkout may
+# have made its own under the same name); a second sync settles a CA that replaces one of that name.
+for _ in 1 2; do cert-sync --quiet --user "$stubs/run/ca.crt" >/dev/null; done
 python3 "$stubs/setup_comercial.py" >/dev/null
 
 pids=()

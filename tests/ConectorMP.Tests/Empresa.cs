@@ -27,11 +27,14 @@ namespace ConectorMP.Tests
         /// </summary>
         public static void JuntoAlEjecutable()
         {
+            if (enlazado) return;
             var inicio = System.Windows.Forms.Application.StartupPath;
             foreach (var carpeta in new[] { "Parametros", "Bitacora" })
-                if (!Directory.Exists(Path.Combine(inicio, carpeta)))
-                    System.Diagnostics.Process.Start("ln", "-sfn \"" + Path.Combine(Salida, carpeta) + "\" \"" + Path.Combine(inicio, carpeta) + "\"").WaitForExit();
+                System.Diagnostics.Process.Start("ln", "-sfn \"" + Path.Combine(Salida, carpeta) + "\" \"" + Path.Combine(inicio, carpeta) + "\"").WaitForExit();
+            enlazado = true;
         }
+
+        static bool enlazado;
 
         public static Parametros Nueva(string catalogo)
         {
