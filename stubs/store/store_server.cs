@@ -26,7 +26,6 @@ using Newtonsoft.Json.Serialization;
 static class StoreStandIn
 {
     static string archivo;
-    static readonly HashSet<string> tokensApp = new HashSet<string>();
     static readonly HashSet<string> tokensTienda = new HashSet<string>();
     static readonly object candado = new object();
 
@@ -59,10 +58,11 @@ static class StoreStandIn
         ctx.Response.Close();
     }
 
+    /// <summary>A new bearer token, kept in tokens when a later request must present it.</summary>
     static string Token(HashSet<string> tokens)
     {
         var token = Convert.ToBase64String(Guid.NewGuid().ToByteArray().Concat(Guid.NewGuid().ToByteArray()).ToArray());
-        tokens.Add(token);
+        tokens?.Add(token);
         return token;
     }
 
@@ -115,7 +115,7 @@ static class StoreStandIn
         {
             var credenciales = JObject.Parse(cuerpo);
             var ok = (string)credenciales["userName"] == (string)datos["app"]["userName"] && (string)credenciales["password"] == (string)datos["app"]["password"];
-            Responde(ctx, 200, ok ? Acceso(tokensApp) : new LoginResponse { Status = "unauthorized", Description = "Credenciales de la aplicación no válidas" });
+            Responde(ctx, 200, ok ? Acceso(null) : new LoginResponse { Status = "unauthorized", Description = "Credenciales de la aplicación no válidas" });
         }
         else if (metodo == "GET" && ruta == "GetSettingFenreto")
         {
