@@ -2,7 +2,7 @@
 // keeps its accounts, settings and orders in a data file, re-read on every request and written back
 // when an order is reported. Routes, below {prefix}/{subdominio}/api/:
 //   POST authorizations-external  app credentials -> LoginResponse
-//   GET  GetSettingFenreto        the sign-in settings (the program sends it without a token)
+//   GET  GetSettingFenreto        the sign-in settings, for a token from authorizations-external
 //   POST authorizations-fenreto   email and licence code, AES-encrypted -> LoginResponse (store token)
 //   GET  cfdi-orders, orders      pending orders of registered customers / walk-in sales
 //   PUT  cfdi-orders/update       OrderCFDIRequest -> OrderCFDIResponse
@@ -26,6 +26,7 @@ using Newtonsoft.Json.Serialization;
 static class StoreStandIn
 {
     static string archivo;
+    static readonly HashSet<string> tokensApp = new HashSet<string>();
     static readonly HashSet<string> tokensTienda = new HashSet<string>();
     static readonly object candado = new object();
 
@@ -58,11 +59,11 @@ static class StoreStandIn
         ctx.Response.Close();
     }
 
-    /// <summary>A new bearer token, kept in tokens when a later request must present it.</summary>
+    /// <summary>A new bearer token, kept in tokens for the later requests that must present it.</summary>
     static string Token(HashSet<string> tokens)
     {
         var token = Convert.ToBase64String(Guid.NewGuid().ToByteArray().Concat(Guid.NewGuid().ToByteArray()).ToArray());
-        tokens?.Add(token);
+        tokens.Add(token);
         return token;
     }
 
@@ -115,11 +116,12 @@ static class StoreStandIn
         {
             var credenciales = JObject.Parse(cuerpo);
             var ok = (string)credenciales["userName"] == (string)datos["app"]["userName"] && (string)credenciales["password"] == (string)datos["app"]["password"];
-            Responde(ctx, 200, ok ? Acceso(null) : new LoginResponse { Status = "unauthorized", Description = "Credenciales de la aplicación no válidas" });
+            Responde(ctx, 200, ok ? Acceso(tokensApp) : new LoginResponse { Status = "unauthorized", Description = "Credenciales de la aplicación no válidas" });
         }
         else if (metodo == "GET" && ruta == "GetSettingFenreto")
         {
-            Responde(ctx, 200, datos["settings"]);
+            if (Autorizado(ctx, tokensApp)) Responde(ctx, 200, datos["settings"]);
+            else Responde(ctx, 401, new { Message = "Token no válido" });
         }
         else if (metodo == "POST" && ruta == "authorizations-fenreto")
         {

@@ -11,7 +11,8 @@ namespace ConectorMP.Tests
 {
     /// <summary>
     /// A company of its own for a test, laid out below the installation's DirectorioBase from the
-    /// stand-in's schema, and the program's Parametros.json pointed at it.
+    /// stand-in's schema, and the program's Parametros.json pointed at it; Quita removes it again,
+    /// so the program's company list holds only the installation's companies.
     /// </summary>
     static class Empresa
     {
@@ -28,10 +29,13 @@ namespace ConectorMP.Tests
         public static void JuntoAlEjecutable()
         {
             if (enlazado) return;
+            enlazado = true;
             var inicio = System.Windows.Forms.Application.StartupPath;
             foreach (var carpeta in new[] { "Parametros", "Bitacora" })
                 System.Diagnostics.Process.Start("ln", "-sfn \"" + Path.Combine(Salida, carpeta) + "\" \"" + Path.Combine(inicio, carpeta) + "\"").WaitForExit();
-            enlazado = true;
+            // LoginFenreto's static constructor reads the sign-in settings once and shows a message box
+            // when that fails; closing it lets the tests that rest on the sign-in fail instead of wait.
+            Sesion.CierraMensajes(() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LoginFenreto).TypeHandle));
         }
 
         static bool enlazado;
@@ -48,6 +52,8 @@ namespace ConectorMP.Tests
             parametros.DirectorioEmpresa = carpeta;
             return parametros;
         }
+
+        public static void Quita(string carpeta) => Directory.Delete(carpeta, true);
 
         public static void Ejecuta(string carpeta, string sql)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using ConectorMP.Datos;
@@ -15,21 +16,37 @@ namespace ConectorMP.Tests
         const string Clave = @"SOFTWARE\\Computación en Acción, SA CV\\CONTPAQ I COMERCIAL";
 
         [Fact]
-        public void ListaEmpresas_ListaLasEmpresasYSeleccionarDaNombreYRuta()
+        public void BotonEmpresa_ListaLasEmpresasYLaElegidaDaNombreRutaYBaseDeDatos()
         {
             var parametros = Empresa.Nueva("adPRUEBALISTA");
-            using (var lista = new ListaEmpresas(parametros))
+            var ruta = parametros.DirectorioEmpresa;
+            var empresas = new List<Modelos.Genericos.ListaEmpresas>();
+            var reloj = new Timer { Interval = 300 };
+            reloj.Tick += (s, e) =>
             {
-                lista.Show();
+                var lista = Application.OpenForms.OfType<ListaEmpresas>().FirstOrDefault();
+                if (lista == null) return;
+                reloj.Stop();
                 var caja = lista.Controls.OfType<ListBox>().Single();
-                var empresas = caja.Items.Cast<Modelos.Genericos.ListaEmpresas>().ToList();
-                Assert.Equal(new[] { "Empresa Demo", "Empresa Demo Dos" }, empresas.Take(2).Select(e => e.NombreEmpresa));
-                Assert.Contains(empresas, e => e.NombreEmpresa == "Pruebas" && e.RutaEmpresa == parametros.DirectorioEmpresa);
-
+                empresas.AddRange(caja.Items.Cast<Modelos.Genericos.ListaEmpresas>());
                 caja.SelectedIndex = 1;
                 lista.Controls.OfType<Button>().Single(b => b.Name == "btnSeleccionar").PerformClick();
-                Assert.Equal("Empresa Demo Dos|" + Empresa.DirectorioBase + "/adDEMO2", lista.empresa);
+            };
+            try
+            {
+                using (var ventana = new CapaVista.ConfigComercial(parametros))
+                {
+                    ventana.Show();
+                    reloj.Start();
+                    ventana.Controls.OfType<Button>().Single(b => b.Name == "btnEmpresa").PerformClick();
+                }
             }
+            finally { Empresa.Quita(ruta); }
+
+            Assert.Equal(new[] { "Empresa Demo", "Empresa Demo Dos" }, empresas.Take(2).Select(e => e.NombreEmpresa));
+            Assert.Contains(empresas, e => e.NombreEmpresa == "Pruebas" && e.RutaEmpresa == ruta);
+            Assert.Equal(new[] { "Empresa Demo Dos", Empresa.DirectorioBase + "/adDEMO2", "adDEMO2" },
+                new[] { parametros.NombreEmpresa, parametros.DirectorioEmpresa, parametros.BDD });
         }
 
         [Fact]

@@ -11,14 +11,23 @@ using Xunit;
 namespace ConectorMP.Tests
 {
     /// <summary>Principal.fLeeDocumentos as the main window's Procesar runs it, on orders the test puts in the store.</summary>
-    public class ProcesoTests
+    public class ProcesoTests : IDisposable
     {
-        readonly Parametros parametros = Empresa.Nueva("adPRUEBAPROC");
+        readonly Parametros parametros;
+        readonly string tienda = Tienda.Guarda();
 
         public ProcesoTests()
         {
+            Empresa.JuntoAlEjecutable();
             if (TokenCacheHelper.GetAccounts() == null)
                 Sesion.Inicia();
+            parametros = Empresa.Nueva("adPRUEBAPROC");
+        }
+
+        public void Dispose()
+        {
+            Tienda.Restaura(tienda);
+            Empresa.Quita(parametros.DirectorioEmpresa);
         }
 
         Principal Procesa()

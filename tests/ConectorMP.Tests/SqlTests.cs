@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using ConectorMP.Datos;
 using ConectorMP.Modelos;
@@ -8,9 +9,11 @@ using Xunit;
 namespace ConectorMP.Tests
 {
     /// <summary>The program's SQL reads, through the SQL Server stand-in, on the company database.</summary>
-    public class SqlTests
+    public class SqlTests : IDisposable
     {
         readonly Parametros parametros = Empresa.Nueva("adPRUEBASQL");
+
+        public void Dispose() => Empresa.Quita(parametros.DirectorioEmpresa);
 
         [Fact]
         public void LeeParametrosComercial_LlenaConfigura_OFallaConGato()

@@ -5,10 +5,17 @@ using Newtonsoft.Json.Linq;
 
 namespace ConectorMP.Tests
 {
-    /// <summary>The orders of the store stand-in's data file (STORE_DATA, set by stubs/run.sh).</summary>
+    /// <summary>
+    /// The orders of the store stand-in's data file (STORE_DATA, set by stubs/run.sh). The start
+    /// command serves the same file, so a test that changes it puts back with Restaura what Guarda read.
+    /// </summary>
     static class Tienda
     {
         static string Archivo => Environment.GetEnvironmentVariable("STORE_DATA");
+
+        public static string Guarda() => File.ReadAllText(Archivo);
+
+        public static void Restaura(string datos) => File.WriteAllText(Archivo, datos);
 
         public static JObject Orden(int id, string tipo, string moneda, string codigo, params object[] productos)
         {

@@ -5,6 +5,7 @@ using ConectorMP.Modelos;
 using Microsoft.Identity.Client;
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Windows.Forms;
 
 namespace CapaVista
@@ -57,6 +58,8 @@ namespace CapaVista
                 var partes = lista.empresa.Split('|');
                 oParametros.NombreEmpresa = partes[0];
                 oParametros.DirectorioEmpresa = partes[1];
+                // Each company's SQL database is named after its folder, the last part of its path.
+                oParametros.BDD = Path.GetFileName(partes[1].TrimEnd('\\', '/'));
             }
             MuestraEmpresa();
         }

@@ -144,7 +144,7 @@ namespace ConectorMP
             // The bearer token from the login authorizes the following settings request.
             oParametros.Bearer = respuestaLogin.TokenBearer;
 
-            Respuesta = JsonConvert.DeserializeObject<Setting[]>(Genericos.API_CONTPAQi(oParametros, "GetSettingFenreto", false, "GET", bitacora, ""));
+            Respuesta = JsonConvert.DeserializeObject<Setting[]>(Genericos.API_CONTPAQi(oParametros, "GetSettingFenreto", true, "GET", bitacora, ""));
 
 
             // Settings are matched by exact name. Only the first three comma-separated scopes are
