@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using ConectorMP.Datos;
@@ -47,6 +48,27 @@ namespace ConectorMP.Tests
             Assert.Contains(empresas, e => e.NombreEmpresa == "Pruebas" && e.RutaEmpresa == ruta);
             Assert.Equal(new[] { "Empresa Demo Dos", Empresa.DirectorioBase + "/adDEMO2", "adDEMO2" },
                 new[] { parametros.NombreEmpresa, parametros.DirectorioEmpresa, parametros.BDD });
+        }
+
+        [Fact]
+        public void ListaEmpresas_SinEmpresasQuedaVacia()
+        {
+            var clave = Registry.LocalMachine.OpenSubKey(Clave, true);
+            var directorio = clave.GetValue("DirectorioBase");
+            var actual = Directory.GetCurrentDirectory();
+            var vacio = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SinEmpresas")).FullName;
+            clave.SetValue("DirectorioBase", vacio);
+            try
+            {
+                using (var lista = new ListaEmpresas(new Parametros()))
+                    Assert.Empty(lista.Controls.OfType<ListBox>().Single().Items);
+            }
+            finally
+            {
+                clave.SetValue("DirectorioBase", directorio);
+                Directory.SetCurrentDirectory(actual);
+                Directory.Delete(vacio, true);
+            }
         }
 
         [Fact]

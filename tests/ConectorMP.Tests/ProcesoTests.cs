@@ -55,7 +55,8 @@ namespace ConectorMP.Tests
             Assert.Equal("Cliente CLI001|GOMA800101AB1|1", Valor("SELECT CRAZONSOCIAL || '|' || CRFC || '|' || CIDMONEDA FROM admClientes WHERE CCODIGOCLIENTE = 'CLI001'"));
             Assert.Equal("Calle Roble 5", Valor("SELECT CNOMBRECALLE FROM admDomicilios WHERE CTIPODIRECCION = 1"));
             Assert.Equal("F|1|4", Valor("SELECT D.CSERIEDOCUMENTO || '|' || CAST(D.CFOLIO AS INTEGER) || '|' || C.CCODIGOCONCEPTO FROM admDocumentos D JOIN admConceptos C ON C.CIDCONCEPTODOCUMENTO = D.CIDCONCEPTODOCUMENTO WHERE CREFERENCIA = '1001'"));
-            Assert.Equal("P-001 2 0 16|P-002 1 25 16", Valor("SELECT group_concat(P.CCODIGOPRODUCTO || ' ' || M.CUNIDADES || ' ' || M.CDESCUENTO1 || ' ' || M.CPORCENTAJEIMPUESTO1, '|') FROM admMovimientos M JOIN admProductos P ON P.CIDPRODUCTO = M.CIDPRODUCTO").ToString().Replace(".0", ""));
+            // The company's prices are before tax (CPRECIOSCONIVA = 0), as the movements' prices.
+            Assert.Equal("P-001 2 100 0 16|P-002 1 250 25 16", Valor("SELECT group_concat(P.CCODIGOPRODUCTO || ' ' || M.CUNIDADES || ' ' || M.CPRECIO || ' ' || M.CDESCUENTO1 || ' ' || M.CPORCENTAJEIMPUESTO1, '|') FROM admMovimientos M JOIN admProductos P ON P.CIDPRODUCTO = M.CIDPRODUCTO").ToString().Replace(".0", ""));
             var uuid = (string)Valor("SELECT CUUID FROM admFoliosDigitales WHERE CESTADO = 4");
             Assert.NotNull(uuid);
 
@@ -90,6 +91,39 @@ namespace ConectorMP.Tests
             Assert.Equal(1L, Valor("SELECT COUNT(*) FROM admDocumentos"));
             Assert.False((bool)Tienda.Leida(1001)["pending"]);
             Assert.Contains("El documento ya existe y será sincronizado", Bitacora(1001));
+
+            // Without its digital-folio record the invoice is not stamped: it is synced as such.
+            Empresa.Ejecuta(parametros.DirectorioEmpresa, "DELETE FROM admFoliosDigitales");
+            Tienda.Ordenes(nueva);
+            Procesa();
+            Assert.Equal(1L, Valor("SELECT COUNT(*) FROM admDocumentos"));
+            Assert.Equal("00000000-0000-0000-0000-000000000000", (string)Tienda.Leida(1001)["reported"]["UUID"]);
+        }
+
+        [Fact]
+        public void ActualizaEcommerce_RespuestaSinJsonOSinActionSuccess_QuedaConError()
+        {
+            var bitacora = Path.Combine(Application.StartupPath, "Bitacora", "Bitacora respuesta prueba.txt");
+            var documento = new Documentos { ID = "1001", Serie = "F", Folio = "1" };
+            var tienda = parametros.URL;
+            parametros.Timbrar = "0";
+            // A gateway that answers the update with an HTTP error and a body that is not JSON.
+            var puerta = new System.Net.HttpListener();
+            puerta.Prefixes.Add("http://127.0.0.1:8086/demo/api/");
+            puerta.Start();
+            puerta.BeginGetContext(r => { var ctx = puerta.EndGetContext(r); ctx.Response.StatusCode = 502; ctx.Response.Close(new byte[] { 66, 97, 100 }, false); }, null);
+            try
+            {
+                parametros.URL = "http://127.0.0.1:8086/<SubDominio>/api/";
+                Assert.Equal("99999", Genericos.ActualizaEcommerce(parametros, documento, new Configura(), 0, bitacora).Error);
+            }
+            finally { puerta.Close(); }
+
+            // The store refuses a bearer it did not give, with a message and no actionSuccess.
+            parametros.URL = tienda;
+            parametros.Bearer = "caducado";
+            Assert.Equal("99999", Genericos.ActualizaEcommerce(parametros, documento, new Configura(), 1, bitacora).Error);
+            Assert.Contains("No fue posible sincronizar el Dramelin Token no válido", File.ReadAllText(bitacora));
         }
 
         [Fact]

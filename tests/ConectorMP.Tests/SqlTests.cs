@@ -4,6 +4,7 @@ using ConectorMP.Datos;
 using ConectorMP.Modelos;
 using ConectorMP.Servicios;
 using MarketplaceSchemas.Order;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace ConectorMP.Tests
@@ -44,6 +45,15 @@ namespace ConectorMP.Tests
             Assert.Equal(new[] { "1 Peso Mexicano MXN", "2 Dólar Americano USD", "3 Euro EUR" }, monedas.Select(m => m.Id + " " + m.Nombre + " " + m.ClaveSat));
             var unidades = new ProductoServicio(parametros).GetUnidadesMedidaPeso();
             Assert.Equal("2 Kilogramo kg Kilogramo (kg) KGM KGM", string.Join(" ", new object[] { unidades[1].Id, unidades[1].Nombre, unidades[1].Abreviatura, unidades[1].Despliegue, unidades[1].ClaveInt, unidades[1].ClaveSat }));
+        }
+
+        [Fact]
+        public void ActualizaSql_VacioAlCorrer_YGatoSiFalla()
+        {
+            var anterior = JsonConvert.DeserializeObject<global::Modelos.Parametros>(JsonConvert.SerializeObject(parametros));
+            Assert.Equal("", global::Datos.Genericos.Actualiza_SQL(anterior, "UPDATE admParametros SET CDECIMALESUNIDADES = 5"));
+            Assert.Equal(5L, Empresa.Valor(parametros, "SELECT CDECIMALESUNIDADES FROM admParametros"));
+            Assert.Equal("#", global::Datos.Genericos.Actualiza_SQL(anterior, "UPDATE admNoExiste SET CDECIMALESUNIDADES = 5"));
         }
 
         [Fact]

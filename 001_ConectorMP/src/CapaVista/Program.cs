@@ -14,10 +14,11 @@ namespace CapaVista
     {
         static bool CrearRegKeySistema(string szRegKeySistema, string directory)
         {
-            RegistryKey winRegKey = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, RegistryView.Default);
             // The check is against HKEY_CURRENT_USER only, so the import runs once per user and is
             // skipped once the key exists. Returns true only when an import was started.
-            if (winRegKey.OpenSubKey(szRegKeySistema) == null)//Se verifica si el indicador se encuentra dentro de las claves del sistema
+            using (RegistryKey winRegKey = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, RegistryView.Default))
+            using (RegistryKey winSubKey = winRegKey.OpenSubKey(szRegKeySistema))
+            if (winSubKey == null)//Se verifica si el indicador se encuentra dentro de las claves del sistema
             {
                 ProcessStartInfo processInfoCmd = new ProcessStartInfo("regedit.exe", $"/s \"{directory}\"");
                 // regedit /s imports silently. Waiting keeps the trusted-site entries in place
@@ -73,10 +74,9 @@ namespace CapaVista
                 return;
             }
 
-            // A missing or empty settings file makes DeserializeObject return null, and that
-            // reaches this line unchecked. Null values in the settings pass the comparison with ""
-            // and open the window.
-            if (ArchivoConexiones.DirectorioEmpresa != "" && ArchivoConexiones.SubDominio != "")
+            // An empty settings file makes DeserializeObject return null; it, and a null or empty
+            // DirectorioEmpresa or SubDominio, leave the window closed.
+            if (ArchivoConexiones != null && !string.IsNullOrEmpty(ArchivoConexiones.DirectorioEmpresa) && !string.IsNullOrEmpty(ArchivoConexiones.SubDominio))
                 Application.Run(new CapaVista.ConfigComercial(ArchivoConexiones));
             else
                 MessageBox.Show("Ejecute primero la configuración del CONECTOR DrameLin, para poder sincronizar sus Productos");

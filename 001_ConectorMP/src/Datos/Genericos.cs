@@ -24,11 +24,12 @@ namespace Datos
         #endregion
 
 
-        public static void Actualiza_SQL(Parametros oParametros, string qwerty0)
+        /// <summary>Runs the statement; "#" tells that it failed, as in Lectura_SQL.</summary>
+        public static string Actualiza_SQL(Parametros oParametros, string qwerty0)
         {
             try
             {
-                string cnnStr = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + "\\" + oParametros.InstanciaSQL;
+                string cnnStr = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + (string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\" + oParametros.InstanciaSQL);
                 using (SqlConnection cnn = new SqlConnection(cnnStr))
                 {
                     cnn.Open();
@@ -38,9 +39,12 @@ namespace Datos
                         command.Dispose();
                     }
                 }
+                return "";
             }
             catch (Exception errorsql)
-            { }
+            {
+                return "#";
+            }
         }
 
         public static string Lectura_SQL(Parametros oParametros, string qwerty0, string campo)
@@ -49,7 +53,7 @@ namespace Datos
             try
             {
                 int iContador_Registros = 0;
-                string cnnStr = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + "\\" + oParametros.InstanciaSQL;
+                string cnnStr = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + (string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\" + oParametros.InstanciaSQL);
                 using (SqlConnection cnn = new SqlConnection(cnnStr))
                 {
                     cnn.Open();
@@ -83,7 +87,7 @@ namespace Datos
             string iPromocion = "";
             try
             {
-                string cnnStr = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + "\\" + oParametros.InstanciaSQL;
+                string cnnStr = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + (string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\" + oParametros.InstanciaSQL);
                 using (SqlConnection cnn = new SqlConnection(cnnStr))
                 {
                     cnn.Open();

@@ -70,7 +70,8 @@ namespace ConectorMP
                 lstEmpresas.DataSource = oListaEmpresas;
                 lstEmpresas.DisplayMember = "NombreEmpresa";
                 lstEmpresas.ValueMember = "RutaEmpresa";
-                lstEmpresas.SelectedIndex = 0;
+                if (oListaEmpresas.Count > 0)
+                    lstEmpresas.SelectedIndex = 0;
             }
             else
             {

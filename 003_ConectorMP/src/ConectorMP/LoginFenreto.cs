@@ -140,6 +140,7 @@ namespace ConectorMP
                 Genericos.fImprimeBitacora(bitacora, "Error al generar token", "0");
                 Genericos.fImprimeBitacora(bitacora, respuestaLogin.Status, "0");
                 Genericos.fImprimeBitacora(bitacora, respuestaLogin.Description, "0");
+                throw new Exception("Error al generar token");
             }
             // The bearer token from the login authorizes the following settings request.
             oParametros.Bearer = respuestaLogin.TokenBearer;

@@ -177,11 +177,11 @@ namespace Datos
                 ltMovimiento.aCodProdSer = Detalle.ProductSku;
                 ltMovimiento.aCodAlmacen = oParametros.Almacen;
                 ltMovimiento.aUnidades = Math.Round( Convert.ToDouble(Detalle.Quantity), oConfigura.DecimalesUnidades);
-                // The pre-tax price is the default. When PreciosconIVA does not match, the
-                // tax-inclusive price replaces it.
+                // The pre-tax price is the default. When PreciosconIVA matches, as for the
+                // catalogue price, the tax-inclusive price replaces it.
                 ltMovimiento.aPrecio = Math.Round( Convert.ToDouble(Detalle.UnitPrice), oConfigura.DecimalesPrecioVenta);
 
-                if (oConfigura.PreciosconIVA != (int)comercial.TipoProveedorCliente.Cliente)
+                if (oConfigura.PreciosconIVA == (int)comercial.TipoProveedorCliente.Cliente)
                 {
                     ltMovimiento.aPrecio = Math.Round( Convert.ToDouble(Detalle.UnitPriceIncTax), oConfigura.DecimalesPrecioVenta);
                 }            

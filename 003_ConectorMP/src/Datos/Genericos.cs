@@ -26,7 +26,8 @@ namespace Datos
 
 		public static string status = "";
 
-		public static void Actualiza_SQL(Parametros oParametros, string qwerty0)
+		/// <summary>Runs the statement; "#" tells that it failed, as in Lectura_SQL.</summary>
+		public static string Actualiza_SQL(Parametros oParametros, string qwerty0)
 		{
 			string[] array = new string[10];
 			try
@@ -39,7 +40,7 @@ namespace Datos
 				array[5] = oParametros.BDD;
 				array[6] = "; Data Source = ";
 				array[7] = oParametros.ServidorSQL;
-				array[8] = "\\";
+				array[8] = string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\";
 				array[9] = oParametros.InstanciaSQL;
 				using (var sqlConnection = new SqlConnection(string.Concat(array)))
 				{
@@ -53,7 +54,10 @@ namespace Datos
 			}
 			catch (Exception ex)
 			{
+				return "#";
 			}
+
+			return "";
 		}
 
 		public static string Lectura_SQL(Parametros oParametros, string qwerty0, string campo)
@@ -71,7 +75,7 @@ namespace Datos
 				array[5] = oParametros.BDD;
 				array[6] = "; Data Source = ";
 				array[7] = oParametros.ServidorSQL;
-				array[8] = "\\";
+				array[8] = string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\";
 				array[9] = oParametros.InstanciaSQL;
 				using (var sqlConnection = new SqlConnection(string.Concat(array)))
 				{
@@ -121,7 +125,7 @@ namespace Datos
 				array[5] = oParametros.BDD;
 				array[6] = "; Data Source = ";
 				array[7] = oParametros.ServidorSQL;
-				array[8] = "\\";
+				array[8] = string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\";
 				array[9] = oParametros.InstanciaSQL;
 				using (var sqlConnection = new SqlConnection(string.Concat(array)))
 				{
@@ -163,8 +167,8 @@ namespace Datos
 			var array = new OrderModel[0];
 			if (oConfigura.ENCRIPTA == 0)
 			{
-				text = string.Concat("{\"email\":\"", oParametros.email, "\",");
-				text = string.Concat(text, "\"password\":\"", oParametros.password, "\"  }");
+				text = string.Concat("{\"email\":", JsonConvert.ToString(oParametros.email), ",");
+				text = string.Concat(text, "\"password\":", JsonConvert.ToString(oParametros.password), "  }");
 			}
 			else
 			{
@@ -257,7 +261,7 @@ namespace Datos
 		public static Documentos ActualizaEcommerce(Parametros oParametros, Documentos oDocumentos,
 			Configura oConfigura, int tipo, string bitacora)
 		{
-			var sb = new StringBuilder(new string('\0', 12));
+			var sb = new StringBuilder(new string('\0', 256));
 			var stringBuilder = new StringBuilder(new string('\0', 14));
 			var orderCFDIRequest = new MarketplaceSchemas.CFDI.OrderCFDIRequest();
 			var orderUpdateRequest = new MarketplaceSchemas.Order.OrderUpdateRequest();
@@ -292,12 +296,13 @@ namespace Datos
 						new global::System.Net.Http.Headers.AuthenticationHeaderValue("Bearer",
 							oParametros.Bearer);
 					var text = oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + "cfdi-orders/update";
-					var orderCFDIResponse = JsonConvert
-						.DeserializeObject<MarketplaceSchemas.CFDI.OrderCFDIResponse>(httpClient.PutAsync(text, content)
-							.Result.Content.ReadAsStringAsync().Result);
-					if (!orderCFDIResponse.IsSuccess)
+					// An error may come with an empty or non-JSON body, which is logged as it came.
+					var respuesta = httpClient.PutAsync(text, content).Result.Content.ReadAsStringAsync().Result;
+					MarketplaceSchemas.CFDI.OrderCFDIResponse orderCFDIResponse = null;
+					try { orderCFDIResponse = JsonConvert.DeserializeObject<MarketplaceSchemas.CFDI.OrderCFDIResponse>(respuesta); } catch (JsonException) { }
+					if (orderCFDIResponse == null || !orderCFDIResponse.IsSuccess)
 					{
-						fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + orderCFDIResponse.Message,
+						fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + (orderCFDIResponse == null ? respuesta : orderCFDIResponse.Message),
 							"0");
 						oDocumentos.Error = "99999";
 					}
@@ -320,11 +325,12 @@ namespace Datos
 					httpClient2.DefaultRequestHeaders.Authorization =
 						new global::System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", oParametros.Bearer);
 					var text2 = oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + "orders/processed";
-					dynamic val = JsonConvert.DeserializeObject<dynamic>(httpClient2.PutAsync(text2, content2).Result
-						.Content.ReadAsStringAsync().Result);
-					if (!val.actionSuccess.Value)
+					var respuesta2 = httpClient2.PutAsync(text2, content2).Result.Content.ReadAsStringAsync().Result;
+					dynamic val = null;
+					try { val = JsonConvert.DeserializeObject<dynamic>(respuesta2); } catch (JsonException) { }
+					if (val == null || val.actionSuccess == null || !val.actionSuccess.Value)
 					{
-						fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + val.Message, "0");
+						fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + (val == null ? respuesta2 : val.Message), "0");
 						oDocumentos.Error = "99999";
 					}
 					else

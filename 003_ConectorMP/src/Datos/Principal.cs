@@ -292,9 +292,12 @@ namespace Datos
                         // id viene de la consulta 
                         if (vueltaTimbra == 0)
                         {
-                            // cEstado is read from the digital-folio record for the document.
-                            // Convert.ToInt32 throws if the read returns "#" or "".
-                            liTimbra = Convert.ToInt32(Genericos.Lectura_SQL(oParametros, "select TOP 1 cEstado from admFoliosDigitales where CIDDOCTO = " + oDoc.IdDocumento, "cEstado"));
+                            // cEstado is read from the digital-folio record for the document; without
+                            // one the document is not stamped (0), and a failed read syncs nothing.
+                            var estado = Genericos.Lectura_SQL(oParametros, "select TOP 1 cEstado from admFoliosDigitales where CIDDOCTO = " + oDoc.IdDocumento, "cEstado");
+                            liTimbra = estado == "#" ? -1 : estado == "" ? 0 : Convert.ToInt32(estado);
+                            if (estado == "#")
+                                Genericos.fImprimeBitacora(rutaLog, "Error al buscar el documento.  Revise los datos UsuarioSQL, PasswordSQL, ServidorSQL, InstanciaSQL  en el archivo Parametros.json ", "0");
 
                             //PARA ACTUALIZAR EL DOCUMENTO SOLO EN DRAMELIN Y NO VOLVER A TIMBRAR
                             if (liTimbra == 2)
@@ -311,14 +314,15 @@ namespace Datos
 
                             }
                             // For states 0 and 1, Timbrar is set to "0" only during the sync and
-                            // then set back to "1".
+                            // then set back to its configured value.
                             if (liTimbra == 0 || liTimbra == 1)
                             {
+                                var timbrar = oParametros.Timbrar;
                                 oParametros.Timbrar = "0";
                                 Genericos.fImprimeBitacora(rutaLog, "El documento ya existe y será sincronizado en el Dramelin", "0");
 
                                 oDoc = Genericos.ActualizaEcommerce(oParametros, oDoc, oConf, vueltaTimbra, rutaLog);
-                                oParametros.Timbrar = "1";
+                                oParametros.Timbrar = timbrar;
                             }
                         }
                         else

@@ -201,7 +201,7 @@ namespace ConectorMP.Datos
                 ltMovimiento.aUnidades = Math.Round(Convert.ToDouble(Detalle.Quantity), oConfigura.DecimalesUnidades);
                 ltMovimiento.aPrecio = Math.Round(Convert.ToDouble(Detalle.UnitPrice), oConfigura.DecimalesPrecioVenta);
 
-                if (oConfigura.PreciosconIVA != (int)comercial.TipoProveedorCliente.Cliente)
+                if (oConfigura.PreciosconIVA == (int)comercial.TipoProveedorCliente.Cliente)
                 {
                     ltMovimiento.aPrecio = Math.Round(Convert.ToDouble(Detalle.UnitPriceIncTax), oConfigura.DecimalesPrecioVenta);
                 }

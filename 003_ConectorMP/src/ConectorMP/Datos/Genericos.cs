@@ -31,11 +31,12 @@ namespace ConectorMP.Datos
         public static extern void ReleaseCapture();
         [DllImport("user32.DLL", EntryPoint = "SendMessage")]
         public static extern void SendMessage(System.IntPtr hwnd, int wsmg, int wparam, int lparam);
-        public static void Actualiza_SQL(Parametros oParametros, string qwerty0)
+        /// <summary>Runs the statement; "#" tells that it failed, as in Lectura_SQL.</summary>
+        public static string Actualiza_SQL(Parametros oParametros, string qwerty0)
         {
             try
             {
-                string _connectionString = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + "\\" + oParametros.InstanciaSQL;
+                string _connectionString = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + (string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\" + oParametros.InstanciaSQL);
 
                 using (var connection = new SqlConnection(_connectionString))
                 {
@@ -47,9 +48,11 @@ namespace ConectorMP.Datos
                         commandSql.Dispose();
                     }
                 }
+                return string.Empty;
             }
             catch (Exception)
             {
+                return "#";
             }
         }
         public static string Lectura_SQL(Parametros oParametros, string qwerty0, string campo)
@@ -95,7 +98,7 @@ namespace ConectorMP.Datos
 
             try
             {
-                string _connectionString = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + "\\" + oParametros.InstanciaSQL;
+                string _connectionString = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + (string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\" + oParametros.InstanciaSQL);
 
                 using (var connection = new SqlConnection(_connectionString))
                 {
@@ -249,7 +252,7 @@ namespace ConectorMP.Datos
         public static Modelos.Documentos ActualizaEcommerce(Parametros oParametros, Modelos.Documentos oDocumentos, Configura oConfigura, int tipo, string bitacora)
         {
            
-            StringBuilder Error = new StringBuilder();
+            StringBuilder Error = new StringBuilder(256);
             StringBuilder cRFCReceptor = new StringBuilder();
             OrderCFDIRequest request = new OrderCFDIRequest();
             OrderUpdateRequest requestUpdate = new OrderUpdateRequest();
@@ -283,10 +286,12 @@ namespace ConectorMP.Datos
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", oParametros.Bearer);
                     string URLAction = oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + "cfdi-orders/update";
                     string result = client.PutAsync(URLAction, json).Result.Content.ReadAsStringAsync().Result;
-                    OrderCFDIResponse info = Newtonsoft.Json.JsonConvert.DeserializeObject<OrderCFDIResponse>(result);
-                    if (!info.IsSuccess)
+                    // An error may come with an empty or non-JSON body, which is logged as it came.
+                    OrderCFDIResponse info = null;
+                    try { info = Newtonsoft.Json.JsonConvert.DeserializeObject<OrderCFDIResponse>(result); } catch (JsonException) { }
+                    if (info == null || !info.IsSuccess)
                     {
-                        fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + info.Message, "0");
+                        fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + (info == null ? result : info.Message), "0");
                         oDocumentos.Error = "99999";
                     }
                     else
@@ -309,10 +314,12 @@ namespace ConectorMP.Datos
                 {
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", oParametros.Bearer);
                     string URLAction = oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + "orders/processed";
-                    dynamic info = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(client.PutAsync(URLAction, json).Result.Content.ReadAsStringAsync().Result);
-                    if (!info.actionSuccess.Value)
+                    string result = client.PutAsync(URLAction, json).Result.Content.ReadAsStringAsync().Result;
+                    dynamic info = null;
+                    try { info = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(result); } catch (JsonException) { }
+                    if (info == null || info.actionSuccess == null || !info.actionSuccess.Value)
                     {
-                        fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + info.Message, "0");
+                        fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + (info == null ? result : info.Message), "0");
                         oDocumentos.Error = "99999";
                     }
                     else
@@ -447,7 +454,7 @@ namespace ConectorMP.Datos
         }
         private static string CrearConnectionString(Parametros oParametros)
         {
-            return "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + "\\" + oParametros.InstanciaSQL;
+            return "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + (string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\" + oParametros.InstanciaSQL);
         }
     }
 }

@@ -372,9 +372,16 @@ namespace ConectorMP.Datos
 
                         if (ini == 0) // documento de cliente registrado conectorMP
                         {
-                            int estadoFolio = Convert.ToInt32(Genericos.Lectura_SQL(oParametros,
+                            string sEstadoFolio = Genericos.Lectura_SQL(oParametros,
                                 "select TOP 1 cEstado from admFoliosDigitales where CIDDOCTO = " +
-                                oDocumentos.IdDocumento.ToString(), "cEstado"));
+                                oDocumentos.IdDocumento.ToString(), "cEstado");
+                            if (sEstadoFolio == "#")
+                            {
+                                Genericos.fImprimeBitacora(nombreArchivoBitacora, "Error al buscar el documento.  Revise los datos UsuarioSQL, PasswordSQL, ServidorSQL, InstanciaSQL  en el archivo Parametros.json ", "0");
+                                continue;
+                            }
+                            // A document without a digital-folio record is not stamped, as state 0.
+                            int estadoFolio = sEstadoFolio == string.Empty ? 0 : Convert.ToInt32(sEstadoFolio);
 
                             // State 4 is handled by writing the XML to disk before reporting the
                             // document to the store.

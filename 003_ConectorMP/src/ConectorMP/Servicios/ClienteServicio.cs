@@ -90,8 +90,10 @@ namespace ConectorMP.Servicios
                 {
                     int idMoneda= (int)monedaAsignar;
                     resultado = SDK_Comercial.fEditaCteProv();
-                    resultado = SDK_Comercial.fSetDatoCteProv("CIDMONEDA", idMoneda.ToString());
-                    resultado = SDK_Comercial.fGuardaCteProv();
+                    if (resultado == 0)
+                        resultado = SDK_Comercial.fSetDatoCteProv("CIDMONEDA", idMoneda.ToString());
+                    if (resultado == 0)
+                        resultado = SDK_Comercial.fGuardaCteProv();
                 }
             }
             catch (Exception)

@@ -43,15 +43,16 @@ namespace ConectorMP.Servicios
             if (numeros.Count != 0)
             {
                 List<MonedaDto> monedas = monedasServicio.GetMonedas();
-                response = (from num in numeros
-                            join mon in monedas on num equals mon.Id
-                            select new { num, mon })
-                              .Select((item, index) => new ListadoPrecios
+                // Each list keeps its own position, even when a list before it has no currency.
+                response = (from lista in numeros.Select((num, index) => new { num, index })
+                            join mon in monedas on lista.num equals mon.Id
+                            select new { lista.index, mon })
+                              .Select(item => new ListadoPrecios
                               {
                                   IdMoneda = item.mon.Id,
                                   NombreMoneda = item.mon.Nombre,
-                                  PosicionListaPrecio = index + 1,
-                                  NombreListaPrecio = $"Lista Precios {index+1}",
+                                  PosicionListaPrecio = item.index + 1,
+                                  NombreListaPrecio = $"Lista Precios {item.index+1}",
                               }).ToList();
             }
             return response;

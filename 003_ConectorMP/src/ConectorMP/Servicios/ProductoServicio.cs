@@ -71,7 +71,7 @@ namespace ConectorMP.Servicios
             return $"Password = {oParametros.PasswordSQL}; " +
                 $"Persist Security Info = True; User ID = {oParametros.UsuarioSQL}; " +
                 $"Initial Catalog = {oParametros.BDD}; " +
-                $"Data Source = {oParametros.ServidorSQL + "\\" + oParametros.InstanciaSQL}";
+                $"Data Source = {oParametros.ServidorSQL + (string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\" + oParametros.InstanciaSQL)}";
         }
     }
 }
