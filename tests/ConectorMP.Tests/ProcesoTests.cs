@@ -104,6 +104,7 @@ namespace ConectorMP.Tests
         public void ActualizaEcommerce_RespuestaSinJsonOSinActionSuccess_QuedaConError()
         {
             var bitacora = Path.Combine(Application.StartupPath, "Bitacora", "Bitacora respuesta prueba.txt");
+            File.Delete(bitacora);
             var documento = new Documentos { ID = "1001", Serie = "F", Folio = "1" };
             var tienda = parametros.URL;
             parametros.Timbrar = "0";
