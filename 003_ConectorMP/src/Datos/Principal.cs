@@ -295,9 +295,13 @@ namespace Datos
                             // cEstado is read from the digital-folio record for the document; without
                             // one the document is not stamped (0), and a failed read syncs nothing.
                             var estado = Genericos.Lectura_SQL(oParametros, "select TOP 1 cEstado from admFoliosDigitales where CIDDOCTO = " + oDoc.IdDocumento, "cEstado");
-                            liTimbra = estado == "#" ? -1 : estado == "" ? 0 : Convert.ToInt32(estado);
                             if (estado == "#")
+                            {
                                 Genericos.fImprimeBitacora(rutaLog, "Error al buscar el documento.  Revise los datos UsuarioSQL, PasswordSQL, ServidorSQL, InstanciaSQL  en el archivo Parametros.json ", "0");
+                                liTimbra = -1;
+                            }
+                            else
+                                liTimbra = estado == "" ? 0 : Convert.ToInt32(estado);
 
                             //PARA ACTUALIZAR EL DOCUMENTO SOLO EN DRAMELIN Y NO VOLVER A TIMBRAR
                             if (liTimbra == 2)

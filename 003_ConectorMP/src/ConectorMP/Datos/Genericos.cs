@@ -36,7 +36,7 @@ namespace ConectorMP.Datos
         {
             try
             {
-                string _connectionString = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + (string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\" + oParametros.InstanciaSQL);
+                string _connectionString = CrearConnectionString(oParametros);
 
                 using (var connection = new SqlConnection(_connectionString))
                 {
@@ -98,7 +98,7 @@ namespace ConectorMP.Datos
 
             try
             {
-                string _connectionString = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + (string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\" + oParametros.InstanciaSQL);
+                string _connectionString = CrearConnectionString(oParametros);
 
                 using (var connection = new SqlConnection(_connectionString))
                 {
