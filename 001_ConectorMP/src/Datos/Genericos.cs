@@ -25,7 +25,7 @@ namespace Datos
 
 
         /// <summary>Runs the statement; "#" tells that it failed, as in Lectura_SQL.</summary>
-        public static string Actualiza_SQL(Parametros oParametros, string qwerty0)
+        public static string Actualiza_SQL(Parametros oParametros, string consulta)
         {
             try
             {
@@ -33,7 +33,7 @@ namespace Datos
                 using (SqlConnection cnn = new SqlConnection(cnnStr))
                 {
                     cnn.Open();
-                    using (SqlCommand command = new SqlCommand(qwerty0, cnn))
+                    using (SqlCommand command = new SqlCommand(consulta, cnn))
                     {
                         command.ExecuteNonQuery();
                         command.Dispose();
@@ -47,7 +47,7 @@ namespace Datos
             }
         }
 
-        public static string Lectura_SQL(Parametros oParametros, string qwerty0, string campo)
+        public static string Lectura_SQL(Parametros oParametros, string consulta, string campo)
         {
             String Total_sql = "";
             try
@@ -57,7 +57,7 @@ namespace Datos
                 using (SqlConnection cnn = new SqlConnection(cnnStr))
                 {
                     cnn.Open();
-                    using (SqlCommand command = new SqlCommand(qwerty0, cnn))
+                    using (SqlCommand command = new SqlCommand(consulta, cnn))
                     {
                         using (SqlDataReader Regsql = command.ExecuteReader())
                         {

@@ -27,7 +27,7 @@ namespace Datos
 		public static string status = "";
 
 		/// <summary>Runs the statement; "#" tells that it failed, as in Lectura_SQL.</summary>
-		public static string Actualiza_SQL(Parametros oParametros, string qwerty0)
+		public static string Actualiza_SQL(Parametros oParametros, string consulta)
 		{
 			string[] array = new string[10];
 			try
@@ -45,7 +45,7 @@ namespace Datos
 				using (var sqlConnection = new SqlConnection(string.Concat(array)))
 				{
 					sqlConnection.Open();
-					using (var sqlCommand = new SqlCommand(qwerty0, sqlConnection))
+					using (var sqlCommand = new SqlCommand(consulta, sqlConnection))
 					{
 						sqlCommand.ExecuteNonQuery();
 						sqlCommand.Dispose();
@@ -60,7 +60,7 @@ namespace Datos
 			return "";
 		}
 
-		public static string Lectura_SQL(Parametros oParametros, string qwerty0, string campo)
+		public static string Lectura_SQL(Parametros oParametros, string consulta, string campo)
 		{
 			var result = "";
 			try
@@ -80,7 +80,7 @@ namespace Datos
 				using (var sqlConnection = new SqlConnection(string.Concat(array)))
 				{
 					sqlConnection.Open();
-					using (var sqlCommand = new SqlCommand(qwerty0, sqlConnection))
+					using (var sqlCommand = new SqlCommand(consulta, sqlConnection))
 					{
 						using (var sqlDataReader = sqlCommand.ExecuteReader())
 						{

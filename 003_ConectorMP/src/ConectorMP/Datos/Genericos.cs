@@ -32,7 +32,7 @@ namespace ConectorMP.Datos
         [DllImport("user32.DLL", EntryPoint = "SendMessage")]
         public static extern void SendMessage(System.IntPtr hwnd, int wsmg, int wparam, int lparam);
         /// <summary>Runs the statement; "#" tells that it failed, as in Lectura_SQL.</summary>
-        public static string Actualiza_SQL(Parametros oParametros, string qwerty0)
+        public static string Actualiza_SQL(Parametros oParametros, string consulta)
         {
             try
             {
@@ -42,7 +42,7 @@ namespace ConectorMP.Datos
                 {
                     connection.Open();
 
-                    using (var commandSql = new SqlCommand(qwerty0, connection))
+                    using (var commandSql = new SqlCommand(consulta, connection))
                     {
                         commandSql.ExecuteNonQuery();
                         commandSql.Dispose();
@@ -55,7 +55,7 @@ namespace ConectorMP.Datos
                 return "#";
             }
         }
-        public static string Lectura_SQL(Parametros oParametros, string qwerty0, string campo)
+        public static string Lectura_SQL(Parametros oParametros, string consulta, string campo)
         {
             string campos = string.Empty;
             try
@@ -65,7 +65,7 @@ namespace ConectorMP.Datos
                 {
                     connection.Open();
 
-                    using (var commandSql = new SqlCommand(qwerty0, connection))
+                    using (var commandSql = new SqlCommand(consulta, connection))
                     {
                         using (var readerSql = commandSql.ExecuteReader())
                         {
