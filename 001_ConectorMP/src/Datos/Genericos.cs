@@ -152,7 +152,7 @@ namespace Datos
                 }
                 using (var streamReader = new StreamReader(httpWebRequest.GetResponse().GetResponseStream()))
                 {
-                    respuesta = Convert.ToString(streamReader.ReadToEnd());
+                    respuesta = streamReader.ReadToEnd();
                 }
                 return respuesta;
             }

@@ -29,20 +29,12 @@ namespace Datos
 		/// <summary>Runs the statement; "#" tells that it failed, as in Lectura_SQL.</summary>
 		public static string Actualiza_SQL(Parametros oParametros, string consulta)
 		{
-			string[] array = new string[10];
 			try
 			{
-				array[0] = "Password = ";
-				array[1] = oParametros.PasswordSQL;
-				array[2] = "; Persist Security Info = True; User ID = ";
-				array[3] = oParametros.UsuarioSQL;
-				array[4] = "; Initial Catalog = ";
-				array[5] = oParametros.BDD;
-				array[6] = "; Data Source = ";
-				array[7] = oParametros.ServidorSQL;
-				array[8] = string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\";
-				array[9] = oParametros.InstanciaSQL;
-				using (var sqlConnection = new SqlConnection(string.Concat(array)))
+				using (var sqlConnection = new SqlConnection("Password = " + oParametros.PasswordSQL +
+					"; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " +
+					oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL +
+					(string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\") + oParametros.InstanciaSQL))
 				{
 					sqlConnection.Open();
 					using (var sqlCommand = new SqlCommand(consulta, sqlConnection))
@@ -65,19 +57,11 @@ namespace Datos
 			var result = "";
 			try
 			{
-				var num = 0;
-				var array = new string[10];
-				array[0] = "Password = ";
-				array[1] = oParametros.PasswordSQL;
-				array[2] = "; Persist Security Info = True; User ID = ";
-				array[3] = oParametros.UsuarioSQL;
-				array[4] = "; Initial Catalog = ";
-				array[5] = oParametros.BDD;
-				array[6] = "; Data Source = ";
-				array[7] = oParametros.ServidorSQL;
-				array[8] = string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\";
-				array[9] = oParametros.InstanciaSQL;
-				using (var sqlConnection = new SqlConnection(string.Concat(array)))
+				var fila = 0;
+				using (var sqlConnection = new SqlConnection("Password = " + oParametros.PasswordSQL +
+					"; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " +
+					oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL +
+					(string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\") + oParametros.InstanciaSQL))
 				{
 					sqlConnection.Open();
 					using (var sqlCommand = new SqlCommand(consulta, sqlConnection))
@@ -86,7 +70,7 @@ namespace Datos
 						{
 							while (sqlDataReader.Read())
 							{
-								if (num == 0)
+								if (fila == 0)
 								{
 									result = Convert.ToString(sqlDataReader[campo]).Replace(" ", "");
 								}
@@ -95,7 +79,7 @@ namespace Datos
 									result = result + "," + Convert.ToString(sqlDataReader[campo]).Replace(" ", "");
 								}
 
-								num++;
+								fila++;
 							}
 						}
 					}
@@ -116,18 +100,10 @@ namespace Datos
 			var result = "";
 			try
 			{
-				var array = new string[10];
-				array[0] = "Password = ";
-				array[1] = oParametros.PasswordSQL;
-				array[2] = "; Persist Security Info = True; User ID = ";
-				array[3] = oParametros.UsuarioSQL;
-				array[4] = "; Initial Catalog = ";
-				array[5] = oParametros.BDD;
-				array[6] = "; Data Source = ";
-				array[7] = oParametros.ServidorSQL;
-				array[8] = string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\";
-				array[9] = oParametros.InstanciaSQL;
-				using (var sqlConnection = new SqlConnection(string.Concat(array)))
+				using (var sqlConnection = new SqlConnection("Password = " + oParametros.PasswordSQL +
+					"; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " +
+					oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL +
+					(string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\") + oParametros.InstanciaSQL))
 				{
 					sqlConnection.Open();
 					using (var sqlCommand = new SqlCommand(
@@ -161,54 +137,54 @@ namespace Datos
 		public static OrderModel[] Lectura_WEB(Parametros oParametros, Configura oConfigura, string bitacoraProceso,
 			int tipo)
 		{
-			var text = "";
-			var text2 = "";
+			var credenciales = "";
+			var respuesta = "";
 			LoginResponse loginResponse;
-			var array = new OrderModel[0];
+			var ordenes = new OrderModel[0];
 			if (oConfigura.ENCRIPTA == 0)
 			{
-				text = string.Concat("{\"email\":", JsonConvert.ToString(oParametros.email), ",");
-				text = string.Concat(text, "\"password\":", JsonConvert.ToString(oParametros.password), "  }");
+				credenciales = string.Concat("{\"email\":", JsonConvert.ToString(oParametros.email), ",");
+				credenciales = string.Concat(credenciales, "\"password\":", JsonConvert.ToString(oParametros.password), "  }");
 			}
 			else
 			{
-				text = string.Concat("{\"email\":\"", EncryptAES(oParametros.email), "\",");
-				text = string.Concat(text, "\"password\":\"", EncryptAES(oParametros.password), "\"  }");
+				credenciales = string.Concat("{\"email\":\"", EncryptAES(oParametros.email), "\",");
+				credenciales = string.Concat(credenciales, "\"password\":\"", EncryptAES(oParametros.password), "\"  }");
 			}
 
-			text2 = API_CONTPAQi(oParametros, "authorizations", false, "POST", bitacoraProceso, text);
-			if (text2 == "")
+			respuesta = API_CONTPAQi(oParametros, "authorizations", false, "POST", bitacoraProceso, credenciales);
+			if (respuesta == "")
 			{
 				fImprimeBitacora(bitacoraProceso, "No fue posible conectarse a la tienda", "0");
-				return array;
+				return ordenes;
 			}
 
-			loginResponse = JsonConvert.DeserializeObject<LoginResponse>(text2);
+			loginResponse = JsonConvert.DeserializeObject<LoginResponse>(respuesta);
 			if (loginResponse.Status != "success")
 			{
 				fImprimeBitacora(bitacoraProceso, "Error al generar token", "0");
 				fImprimeBitacora(bitacoraProceso, loginResponse.Status, "0");
 				fImprimeBitacora(bitacoraProceso, loginResponse.Description, "0");
-				return array;
+				return ordenes;
 			}
 
 			oParametros.Bearer = loginResponse.TokenBearer;
 			if (tipo == 0)
 			{
-				text2 = API_CONTPAQi(oParametros, "orders", true, "GET", bitacoraProceso, "");
+				respuesta = API_CONTPAQi(oParametros, "orders", true, "GET", bitacoraProceso, "");
 			}
 			else
 			{
-				text2 = API_CONTPAQi(oParametros, "cfdi-orders", true, "GET", bitacoraProceso, "");
+				respuesta = API_CONTPAQi(oParametros, "cfdi-orders", true, "GET", bitacoraProceso, "");
 			}
 
-			if (text2 == "")
+			if (respuesta == "")
 			{
-				return array;
+				return ordenes;
 			}
 
-			array = JsonConvert.DeserializeObject<OrderModel[]>(text2);
-			return array;
+			ordenes = JsonConvert.DeserializeObject<OrderModel[]>(respuesta);
+			return ordenes;
 		}
 
 		public static string API_CONTPAQi(Parametros oParametros, string ruta, bool Token, string Metodo,
@@ -245,7 +221,7 @@ namespace Datos
 				using (var streamReader =
 					new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream()))
 				{
-					result = Convert.ToString(streamReader.ReadToEnd());
+					result = streamReader.ReadToEnd();
 				}
 
 				return result;
@@ -261,14 +237,14 @@ namespace Datos
 		public static Documentos ActualizaEcommerce(Parametros oParametros, Documentos oDocumentos,
 			Configura oConfigura, int tipo, string bitacora)
 		{
-			var sb = new StringBuilder(new string('\0', 256));
-			var stringBuilder = new StringBuilder(new string('\0', 14));
+			var uuid = new StringBuilder(new string('\0', 256));
+			var rfcReceptor = new StringBuilder(new string('\0', 14));
 			var orderCFDIRequest = new MarketplaceSchemas.CFDI.OrderCFDIRequest();
 			var orderUpdateRequest = new MarketplaceSchemas.Order.OrderUpdateRequest();
 			if (tipo == 0)
 			{
-				SDK_Comercial.fLeeDatoDocumento("cRFC", stringBuilder, ref SDK_Comercial.lError);
-				oDocumentos.RFCReceptor = stringBuilder.ToString();
+				SDK_Comercial.fLeeDatoDocumento("cRFC", rfcReceptor, ref SDK_Comercial.lError);
+				oDocumentos.RFCReceptor = rfcReceptor.ToString();
 				orderCFDIRequest.RFCEmisor = oConfigura.RFCEmisor;
 				orderCFDIRequest.RFCReceptor = oDocumentos.RFCReceptor;
 				orderCFDIRequest.Publish = true;
@@ -282,8 +258,8 @@ namespace Datos
 					oDocumentos.xML = oParametros.DirectorioEmpresa +
 					                  "\\XML_SDK\\" + oDocumentos.Serie + oDocumentos.Folio + ".xml";
 					SDK_Comercial.fDocumentoUUID(oParametros.Factura, oDocumentos.Serie,
-						Convert.ToDouble(oDocumentos.Folio), sb);
-					oDocumentos.UUID = sb.ToString();
+						Convert.ToDouble(oDocumentos.Folio), uuid);
+					oDocumentos.UUID = uuid.ToString();
 					orderCFDIRequest.UUID = oDocumentos.UUID;
 					orderCFDIRequest.XML = File.ReadAllText(oDocumentos.xML);
 				}
@@ -295,9 +271,9 @@ namespace Datos
 					httpClient.DefaultRequestHeaders.Authorization =
 						new global::System.Net.Http.Headers.AuthenticationHeaderValue("Bearer",
 							oParametros.Bearer);
-					var text = oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + "cfdi-orders/update";
+					var url = oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + "cfdi-orders/update";
 					// An error may come with an empty or non-JSON body, which is logged as it came.
-					var respuesta = httpClient.PutAsync(text, content).Result.Content.ReadAsStringAsync().Result;
+					var respuesta = httpClient.PutAsync(url, content).Result.Content.ReadAsStringAsync().Result;
 					MarketplaceSchemas.CFDI.OrderCFDIResponse orderCFDIResponse = null;
 					try { orderCFDIResponse = JsonConvert.DeserializeObject<MarketplaceSchemas.CFDI.OrderCFDIResponse>(respuesta); } catch (JsonException) { }
 					if (orderCFDIResponse == null || !orderCFDIResponse.IsSuccess)
@@ -318,19 +294,19 @@ namespace Datos
 			else
 			{
 				orderUpdateRequest.OrderIdList = new string[1] { oDocumentos.ID };
-				var content2 = new StringContent(JsonConvert.SerializeObject(orderUpdateRequest), Encoding.UTF8,
+				var content = new StringContent(JsonConvert.SerializeObject(orderUpdateRequest), Encoding.UTF8,
 					"application/json");
-				using (var httpClient2 = new HttpClient())
+				using (var httpClient = new HttpClient())
 				{
-					httpClient2.DefaultRequestHeaders.Authorization =
+					httpClient.DefaultRequestHeaders.Authorization =
 						new global::System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", oParametros.Bearer);
-					var text2 = oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + "orders/processed";
-					var respuesta2 = httpClient2.PutAsync(text2, content2).Result.Content.ReadAsStringAsync().Result;
-					dynamic val = null;
-					try { val = JsonConvert.DeserializeObject<dynamic>(respuesta2); } catch (JsonException) { }
-					if (val == null || val.actionSuccess == null || !val.actionSuccess.Value)
+					var url = oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + "orders/processed";
+					var respuesta = httpClient.PutAsync(url, content).Result.Content.ReadAsStringAsync().Result;
+					dynamic info = null;
+					try { info = JsonConvert.DeserializeObject<dynamic>(respuesta); } catch (JsonException) { }
+					if (info == null || info.actionSuccess == null || !info.actionSuccess.Value)
 					{
-						fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + (val == null ? respuesta2 : val.Message), "0");
+						fImprimeBitacora(bitacora, "No fue posible sincronizar el Dramelin " + (info == null ? respuesta : info.Message), "0");
 						oDocumentos.Error = "99999";
 					}
 					else
@@ -348,17 +324,17 @@ namespace Datos
 
 		public static void fImprimeBitacora(string bitacora, string mensaje, string lError)
 		{
-			var sb = new StringBuilder(new string('\0', 1000));
+			var cError = new StringBuilder(new string('\0', 1000));
 			var streamWriter = File.AppendText(bitacora);
 			if (lError != "0")
 			{
-				SDK_Comercial.fError(Convert.ToInt32(lError), sb, 1000);
+				SDK_Comercial.fError(Convert.ToInt32(lError), cError, 1000);
 				streamWriter.WriteLine(mensaje);
-				streamWriter.WriteLine("Error: " + sb);
+				streamWriter.WriteLine("Error: " + cError);
 			}
 			else
 			{
-				sb.Clear();
+				cError.Clear();
 				streamWriter.WriteLine(mensaje);
 			}
 
@@ -370,18 +346,18 @@ namespace Datos
 		{
 			try
 			{
-				var text = "<CLAVE_3DES>";
-				var key = new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(text));
+				var clave = "<CLAVE_3DES>";
+				var key = new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(clave));
 				new MD5CryptoServiceProvider().Clear();
 				var bytes = Encoding.UTF8.GetBytes(texto);
 				var tripleDESCryptoServiceProvider = new TripleDESCryptoServiceProvider();
 				tripleDESCryptoServiceProvider.Key = key;
 				tripleDESCryptoServiceProvider.Mode = CipherMode.ECB;
 				tripleDESCryptoServiceProvider.Padding = PaddingMode.PKCS7;
-				var value = tripleDESCryptoServiceProvider.CreateEncryptor().TransformFinalBlock(bytes, 0,
+				var resultado = tripleDESCryptoServiceProvider.CreateEncryptor().TransformFinalBlock(bytes, 0,
 					bytes.Length);
 				tripleDESCryptoServiceProvider.Clear();
-				texto = Convert.ToBase64String(value, 0, value.Length);
+				texto = Convert.ToBase64String(resultado, 0, resultado.Length);
 			}
 			catch (Exception ex)
 			{
@@ -394,18 +370,18 @@ namespace Datos
 		{
 			try
 			{
-				var text = "<CLAVE_3DES>";
-				var key = new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(text));
+				var clave = "<CLAVE_3DES>";
+				var key = new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(clave));
 				new MD5CryptoServiceProvider().Clear();
-				var array = Convert.FromBase64String(textoEncriptado);
+				var cifrado = Convert.FromBase64String(textoEncriptado);
 				var tripleDESCryptoServiceProvider = new TripleDESCryptoServiceProvider();
 				tripleDESCryptoServiceProvider.Key = key;
 				tripleDESCryptoServiceProvider.Mode = CipherMode.ECB;
 				tripleDESCryptoServiceProvider.Padding = PaddingMode.PKCS7;
-				var value = tripleDESCryptoServiceProvider.CreateDecryptor().TransformFinalBlock(array, 0,
-					array.Length);
+				var resultado = tripleDESCryptoServiceProvider.CreateDecryptor().TransformFinalBlock(cifrado, 0,
+					cifrado.Length);
 				tripleDESCryptoServiceProvider.Clear();
-				textoEncriptado = Encoding.UTF8.GetString(value);
+				textoEncriptado = Encoding.UTF8.GetString(resultado);
 			}
 			catch (Exception ex)
 			{
@@ -416,25 +392,25 @@ namespace Datos
 
 		public static string EncryptAES(string plainText)
 		{
-			var text = "<CLAVE_AES>";
-			var array = SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes(text));
-			var array2 = new byte[16];
+			var clave = "<CLAVE_AES>";
+			var hash = SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes(clave));
+			var iv = new byte[16];
 			var aes = Aes.Create();
 			aes.Mode = CipherMode.ECB;
-			var array3 = new byte[32];
-			Array.Copy(array, 0, array3, 0, 32);
-			aes.Key = array3;
-			aes.IV = array2;
+			var llave = new byte[32];
+			Array.Copy(hash, 0, llave, 0, 32);
+			aes.Key = llave;
+			aes.IV = iv;
 			var memoryStream = new MemoryStream();
 			var transform = aes.CreateEncryptor();
 			var cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
 			var bytes = Encoding.ASCII.GetBytes(plainText);
 			cryptoStream.Write(bytes, 0, bytes.Length);
 			cryptoStream.FlushFinalBlock();
-			var array4 = memoryStream.ToArray();
+			var cifrado = memoryStream.ToArray();
 			memoryStream.Close();
 			cryptoStream.Close();
-			return Convert.ToBase64String(array4, 0, array4.Length);
+			return Convert.ToBase64String(cifrado, 0, cifrado.Length);
 		}
 	}
 }

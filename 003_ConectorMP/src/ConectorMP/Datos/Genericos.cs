@@ -228,7 +228,7 @@ namespace ConectorMP.Datos
                 {
                     using (var streamReader = new StreamReader(wRequest.GetResponse().GetResponseStream()))
                     {
-                        resultBody = Convert.ToString(streamReader.ReadToEnd());
+                        resultBody = streamReader.ReadToEnd();
                     }
                     return resultBody;
                 }
