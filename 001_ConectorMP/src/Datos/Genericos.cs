@@ -84,7 +84,7 @@ namespace Datos
 
         public static string Lee_ParametrosComercial(Parametros oParametros, ref Configura oConfigura)
         {
-            string iPromocion = "";
+            string sError = "";
             try
             {
                 string cnnStr = "Password = " + oParametros.PasswordSQL + "; Persist Security Info = True; User ID = " + oParametros.UsuarioSQL + "; Initial Catalog = " + oParametros.BDD + "; Data Source = " + oParametros.ServidorSQL + (string.IsNullOrEmpty(oParametros.InstanciaSQL) ? "" : "\\" + oParametros.InstanciaSQL);
@@ -112,12 +112,12 @@ namespace Datos
                     }
                     cnn.Close();
                 }
-                return iPromocion;
+                return sError;
             }
             catch (Exception errorsql)
             {
-                iPromocion = "#";
-                return iPromocion;
+                sError = "#";
+                return sError;
             }
         }
        
@@ -125,8 +125,7 @@ namespace Datos
 
         public static String API_CONTPAQi(Parametros oParametros, string ruta, Boolean Token, String Metodo, String bitacora, String json)
         {
-            var newUri = HttpWebRequest.Create(oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + ruta);
-            HttpWebRequest httpWebRequest = (HttpWebRequest)newUri;
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(oParametros.URL.Replace("<SubDominio>", oParametros.SubDominio) + ruta);
             httpWebRequest.ContentType = "application/json; charset=utf-8";
             httpWebRequest.ContinueTimeout = 300000;
             httpWebRequest.Timeout = 300000;

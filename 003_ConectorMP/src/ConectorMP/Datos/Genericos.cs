@@ -129,7 +129,7 @@ namespace ConectorMP.Datos
         }
         public static OrderModel[] Lectura_WEB(Parametros oParametros, Configura oConfigura, string bitacoraProceso, int tipo)
         {
-            var respuesta = string.Empty;
+            var credenciales = string.Empty;
             string Json_ecommerce = string.Empty;
 
             OrderModel[] oListado = new OrderModel[0];
@@ -147,16 +147,16 @@ namespace ConectorMP.Datos
             var licenseCode = token.Claims.Where(x => x.Type == "extension_LicenseCode").Select(x => x.Value).FirstOrDefault();
             if (oConfigura.ENCRIPTA == 0)
             {
-                respuesta = "{\"email\":\"" + email + "\",";
-                respuesta = respuesta + "\"licenseCode\":\"" + licenseCode + "\"  }";
+                credenciales = "{\"email\":\"" + email + "\",";
+                credenciales = credenciales + "\"licenseCode\":\"" + licenseCode + "\"  }";
             }
             else
             {
-                respuesta = "{\"email\":\"" + EncryptAES(email) + "\",";
-                respuesta = respuesta + "\"licenseCode\":\"" + EncryptAES(licenseCode) + "\"  }";
+                credenciales = "{\"email\":\"" + EncryptAES(email) + "\",";
+                credenciales = credenciales + "\"licenseCode\":\"" + EncryptAES(licenseCode) + "\"  }";
             }
 
-            Json_ecommerce = API_CONTPAQi(oParametros, "authorizations-fenreto", false, "POST", bitacoraProceso, respuesta);
+            Json_ecommerce = API_CONTPAQi(oParametros, "authorizations-fenreto", false, "POST", bitacoraProceso, credenciales);
 
             if (Json_ecommerce == "")
             {
@@ -252,7 +252,7 @@ namespace ConectorMP.Datos
         public static Modelos.Documentos ActualizaEcommerce(Parametros oParametros, Modelos.Documentos oDocumentos, Configura oConfigura, int tipo, string bitacora)
         {
            
-            StringBuilder Error = new StringBuilder(256);
+            StringBuilder uuid = new StringBuilder(256);
             StringBuilder cRFCReceptor = new StringBuilder();
             OrderCFDIRequest request = new OrderCFDIRequest();
             OrderUpdateRequest requestUpdate = new OrderUpdateRequest();
@@ -275,8 +275,8 @@ namespace ConectorMP.Datos
                 if (oParametros.Timbrar == "1")
                 {
                     oDocumentos.xML = $@"{oParametros.DirectorioEmpresa}\XML_SDK\{oDocumentos.Serie}{oDocumentos.Folio}.xml";
-                    SDK_Comercial.fDocumentoUUID(oParametros.Factura, oDocumentos.Serie, Convert.ToDouble(oDocumentos.Folio), Error);
-                    oDocumentos.UUID = Error.ToString();
+                    SDK_Comercial.fDocumentoUUID(oParametros.Factura, oDocumentos.Serie, Convert.ToDouble(oDocumentos.Folio), uuid);
+                    oDocumentos.UUID = uuid.ToString();
                     request.UUID = oDocumentos.UUID;
                     request.XML = File.ReadAllText(oDocumentos.xML);
                 }
@@ -362,7 +362,7 @@ namespace ConectorMP.Datos
                 string key = "<ENCRYPTION_KEY>";
                 byte[] keyArray;
                 //Cadena pasada a UTF8
-                byte[] Arreglodetextow = Encoding.UTF8.GetBytes(texto);
+                byte[] arregloTexto = Encoding.UTF8.GetBytes(texto);
 
                 //MD5
                 MD5CryptoServiceProvider hashmd5 = new MD5CryptoServiceProvider();
@@ -378,7 +378,7 @@ namespace ConectorMP.Datos
 
                 ICryptoTransform cTransform = tdes.CreateEncryptor();
 
-                byte[] resultado = cTransform.TransformFinalBlock(Arreglodetextow, 0, Arreglodetextow.Length);
+                byte[] resultado = cTransform.TransformFinalBlock(arregloTexto, 0, arregloTexto.Length);
 
                 tdes.Clear();
                 //se regresa el resultado en forma de una cadena
