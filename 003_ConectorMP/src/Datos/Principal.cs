@@ -69,12 +69,12 @@ namespace Datos
         public void fLeeDocumentos(Modelos.Parametros oParametros,string bitacoraProceso)
         {
 
-            StringBuilder lIdDOcumento = new StringBuilder(1024);
+            StringBuilder lDato = new StringBuilder(1024);
             string id ="";
 
             int liRetorno;
             int liTimbra;
-            string rutaBitacora;
+            string fechaHora;
             string rutaLog;
             Modelos.Configura oConf = new Modelos.Configura();
             Modelos.Documentos oDoc = new Modelos.Documentos();
@@ -131,12 +131,12 @@ namespace Datos
 
                     //CREA RUTA DE BITÁCORA DE LOG
 
-                    rutaBitacora = System.DateTime.Now.ToString("dd_MM_yyyy_HHmmss");
+                    fechaHora = System.DateTime.Now.ToString("dd_MM_yyyy_HHmmss");
 
                     // This creates or truncates an empty log file for the order. Its name combines
                     // the order id and the current time to the second.
-                    new StreamWriter($"{Application.StartupPath}\\Bitacora\\Bitacora {orden.Id.ToString()}_{ rutaBitacora}.txt").Close();
-                    rutaLog = $"{Application.StartupPath}\\Bitacora\\Bitacora {orden.Id}_{ rutaBitacora}.txt";
+                    new StreamWriter($"{Application.StartupPath}\\Bitacora\\Bitacora {orden.Id.ToString()}_{ fechaHora}.txt").Close();
+                    rutaLog = $"{Application.StartupPath}\\Bitacora\\Bitacora {orden.Id}_{ fechaHora}.txt";
 
 
 
@@ -233,9 +233,9 @@ namespace Datos
 
                     if (liRetorno == 0)
                     {
-                        liRetorno = SDK_Comercial.fLeeDatoCteProv("cIdClienteProveedor", lIdDOcumento, 1024);
+                        liRetorno = SDK_Comercial.fLeeDatoCteProv("cIdClienteProveedor", lDato, 1024);
                         // Convert.ToInt32 throws if the value read is not numeric.
-                        oDoc.IdCliente = Convert.ToInt32(lIdDOcumento.ToString());
+                        oDoc.IdCliente = Convert.ToInt32(lDato.ToString());
                     }
                     else
                     {
@@ -281,11 +281,11 @@ namespace Datos
                         oDoc.ID = orden.Id.ToString();
                         liRetorno = SDK_Comercial.fBuscarIdDocumento(oDoc.IdDocumento);
                         //Busca los datos de la factura seleccionada
-                        liRetorno = SDK_Comercial.fLeeDatoDocumento("cFolio", lIdDOcumento, 1024);
+                        liRetorno = SDK_Comercial.fLeeDatoDocumento("cFolio", lDato, 1024);
                         // The folio is rounded to whole units, so 125.0 is shown as "125".
-                        oDoc.Folio = Math.Round(Convert.ToDouble(lIdDOcumento.ToString()), 0).ToString();
-                        liRetorno = SDK_Comercial.fLeeDatoDocumento("cSerieDocumento", lIdDOcumento, 1024);
-                        oDoc.Serie = lIdDOcumento.ToString();
+                        oDoc.Folio = Math.Round(Convert.ToDouble(lDato.ToString()), 0).ToString();
+                        liRetorno = SDK_Comercial.fLeeDatoDocumento("cSerieDocumento", lDato, 1024);
+                        oDoc.Serie = lDato.ToString();
 
                         Genericos.fImprimeBitacora(rutaLog, "El Documento " + orden.Id.ToString() + " pertenece al folio: " + oDoc.Serie + oDoc.Folio, "0");
 
@@ -361,12 +361,12 @@ namespace Datos
                         {
                             // Busca Folio y serie documento
                             liRetorno = SDK_Comercial.fBuscarIdDocumento(oDoc.IdDocumento);
-                            liRetorno = SDK_Comercial.fLeeDatoDocumento("cFolio", lIdDOcumento, 1024);
+                            liRetorno = SDK_Comercial.fLeeDatoDocumento("cFolio", lDato, 1024);
                             // Rounding to one decimal still prints 125.0 as "125", because
                             // double.ToString drops the trailing zero.
-                            oDoc.Folio = Math.Round(Convert.ToDouble(lIdDOcumento.ToString()), 1).ToString();
-                            liRetorno = SDK_Comercial.fLeeDatoDocumento("cSerieDocumento", lIdDOcumento, 1024);
-                            oDoc.Serie = lIdDOcumento.ToString();
+                            oDoc.Folio = Math.Round(Convert.ToDouble(lDato.ToString()), 1).ToString();
+                            liRetorno = SDK_Comercial.fLeeDatoDocumento("cSerieDocumento", lDato, 1024);
+                            oDoc.Serie = lDato.ToString();
                             Genericos.fImprimeBitacora(rutaLog, "Se creo el encabezado del documento " + orden.Id.ToString(), "0");
 
                             //BUCLE CREAR MOVIMIENTOS O PRODUCTOS

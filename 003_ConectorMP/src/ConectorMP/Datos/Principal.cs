@@ -72,7 +72,6 @@ namespace ConectorMP.Datos
             int iRes;
             StringBuilder sPalabra = new StringBuilder(256);
             StringBuilder sError = new StringBuilder(256);
-            string sError2 = string.Empty;
 
             Configura oConfiguraWeb = new Configura();
             Documentos oDocumentos = new Documentos();
@@ -129,11 +128,11 @@ namespace ConectorMP.Datos
             while (ini < 2)
             {
 
-                OrderModel[] Lectura_DD = Genericos.Lectura_WEB(oParametros, oConfiguraWeb, bitacoraProceso, ini);
+                OrderModel[] ordenes = Genericos.Lectura_WEB(oParametros, oConfiguraWeb, bitacoraProceso, ini);
 
-                for (int i = 0; i < Lectura_DD.Length; i++)
+                for (int i = 0; i < ordenes.Length; i++)
                 {
-                    OrderModel oOrderModel = Lectura_DD[i];
+                    OrderModel oOrderModel = ordenes[i];
 
                     if (oDocumentos != null)
                         oDocumentos = null;
@@ -199,21 +198,21 @@ namespace ConectorMP.Datos
                         // for the rest of the flow.
                         var clientCode = oDocumentos.CodigoCliente.Equals(oOrderModel.CustomerInfo.ClientCode) ?
                                                                                                                  oDocumentos.CodigoCliente : oOrderModel.CustomerInfo.ClientCode;
-                        var Masklenght = Genericos.Lectura_SQL(oParametros,
+                        var mascarillaClientes = Genericos.Lectura_SQL(oParametros,
                             "SELECT TOP 1 CMASCARILLACLIENTES FROM [dbo].[admParametros]", "CMASCARILLACLIENTES");
 
                         // "#" marks a failed SQL read; in that case the length check is skipped
                         // and the code goes straight to the SDK lookup.
-                        if (Masklenght != "#")
+                        if (mascarillaClientes != "#")
                         {
                             // The mask string is taken to hold two characters beyond the code
                             // positions, so a mask of length 10 allows codes of at most 8
                             // characters; longer codes would be rejected by Comercial, so the
                             // order is skipped before any SDK call.
-                            if (clientCode.Length > Masklenght.Length - 2)
+                            if (clientCode.Length > mascarillaClientes.Length - 2)
                             {
                                 Genericos.fImprimeBitacora(nombreArchivoBitacora, "Error al crear el cliente de la orden " + oOrderModel.Id + ". El codigo del cliente " + clientCode
-                                                                                                        + " no puede ser creado en comercial por la longitud, ajustar la mascarilla del cliente '" + Masklenght + "' en comercial.", "0");
+                                                                                                        + " no puede ser creado en comercial por la longitud, ajustar la mascarilla del cliente '" + mascarillaClientes + "' en comercial.", "0");
                                 continue;
                             }
                         }
