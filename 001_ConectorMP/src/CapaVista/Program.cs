@@ -1,4 +1,3 @@
-using Datos;
 using ConectorMP.Modelos;
 using Newtonsoft.Json;
 using System;
@@ -37,7 +36,6 @@ namespace CapaVista
         static void Main(string[] args)
         {
             Parametros ArchivoConexiones = new Parametros();
-            Genericos Generico = new Genericos();
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);

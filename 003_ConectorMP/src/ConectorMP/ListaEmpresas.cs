@@ -29,7 +29,6 @@ namespace ConectorMP
 
         public ListaEmpresas(Parametros Parametros)
         {
-            oParametros = new Parametros();
             oParametros = Parametros;
             InitializeComponent();
             LlenaEmpresas();
@@ -47,7 +46,6 @@ namespace ConectorMP
 
             List<Modelos.Genericos.ListaEmpresas> oListaEmpresas = new List<Modelos.Genericos.ListaEmpresas>();
             int lError = 0;
-            Principal oPrincipal = new Principal();
             string Mensaje = Principal.InicializaSDK(oParametros);
             if (Mensaje == "")
             {

@@ -107,15 +107,14 @@ namespace ConectorMP
         {
             var postDataString = string.Empty;
 
-            var GeneraToken = string.Empty;
+            var respuestaAutorizacion = string.Empty;
 
             postDataString = "{\"userName\":\"" + Defaults.userName + "\",";
             postDataString = postDataString + "\"password\":\"" + Defaults.password + "\"  }";
 
 
             LoginResponse respuestaLogin;
-            Setting[] Respuesta = new Setting[43];
-            Principal oPrincipal = new Principal();
+            Setting[] Respuesta;
             Parametros oParametros = new Parametros();
 
             using (StreamReader file = File.OpenText(Application.StartupPath + @"\Parametros\Parametros.json"))
@@ -123,18 +122,18 @@ namespace ConectorMP
                 oParametros = JsonConvert.DeserializeObject<Parametros>(file.ReadToEnd());
             }
             oParametros.URL = oParametros.URL.GetUrl(true);
-            GeneraToken = Genericos.API_CONTPAQi(oParametros, "authorizations-external", false, "POST", bitacora, postDataString);
+            respuestaAutorizacion = Genericos.API_CONTPAQi(oParametros, "authorizations-external", false, "POST", bitacora, postDataString);
 
             // An empty response means the API could not be reached. The exception goes up to the
             // static constructor's handler.
-            if (GeneraToken == "")
+            if (respuestaAutorizacion == "")
             {
 
                 Genericos.fImprimeBitacora(bitacora, "No fue posible conectarse al API", "0");
                 throw new Exception("No fue posible conectarse al API");
             }
 
-            respuestaLogin = JsonConvert.DeserializeObject<LoginResponse>(GeneraToken);
+            respuestaLogin = JsonConvert.DeserializeObject<LoginResponse>(respuestaAutorizacion);
             if (respuestaLogin.Status != "success")
             {
                 Genericos.fImprimeBitacora(bitacora, "Error al generar token", "0");
@@ -152,12 +151,11 @@ namespace ConectorMP
             // kept, so "a,b,c,d" gives a, b and c.
             var Scopes = Respuesta.Where(x => x.Name == "wopencoresettings.inubeapiscopes").FirstOrDefault().Value;
 
-            string[] arr2D;
-            arr2D = Scopes.Split(',');
+            string[] listaScopes = Scopes.Split(',');
 
-            ApiScopes[0] = arr2D[0];
-            ApiScopes[1] = arr2D[1];
-            ApiScopes[2] = arr2D[2];
+            ApiScopes[0] = listaScopes[0];
+            ApiScopes[1] = listaScopes[1];
+            ApiScopes[2] = listaScopes[2];
 
             PolicyResetPassword = Respuesta.Where(x => x.Name == "wopencoresettings.inubepolicyresetpassword").FirstOrDefault().Value;
             PolicyEditProfile = Respuesta.Where(x => x.Name == "wopencoresettings.inubepolicyeditprofile").FirstOrDefault().Value;

@@ -69,15 +69,15 @@ namespace ConectorMP.Servicios
 
         private bool ClientePermiteMonedaExtranjera(string codigoCliente)
         {
-            var mensaje = true;
+            var permite = true;
             StringBuilder monedaSat = new StringBuilder();
             if (SDK_Comercial.fBuscaCteProv(codigoCliente) == 0 &&
                 SDK_Comercial.fLeeDatoCteProv("CIDMONEDA", monedaSat, 200) == 0 &&
                 !SKMonedaIso.Monedas.ISOMONEDA.Equals(int.Parse(monedaSat.ToString())))
             {
-                mensaje = false;
+                permite = false;
             }
-            return mensaje;
+            return permite;
         }
 
         private int ModificaMonedaClienteProveedor(string codigoCliente, ComercialMonedas monedaAsignar)
