@@ -65,7 +65,6 @@ public static class SDK_Comercial
     public enum TipoProveedorCliente { Cliente = 1 }
     public enum TipoDocumentoFisico { Seleccion1 = 1 }
     public enum MonedasENTERO { MonedaNacional = 1 }
-    public enum TamanoLongitudes { lVEND = 31 }
     public enum enteroFijoLongitudes { Longitud2 = 2 }
     public enum idctipocatalogo { ClienteProveedor = 1 }
     public enum tipoProducto { tipoProductoProducto = 1 }

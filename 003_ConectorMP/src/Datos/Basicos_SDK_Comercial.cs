@@ -94,7 +94,6 @@ namespace Datos
         public void fAltaDocumento(ref Modelos.Documentos oDocumento, OrderModel Documento, Modelos.Parametros oParametros, int Tipo)
         { 
             var lError = (int)comercial.TipoDocumentoFisico.Seleccion1;
-            StringBuilder LVend = new StringBuilder((int)comercial.TamanoLongitudes.lVEND);
 
             try
             {
