@@ -68,7 +68,7 @@ namespace ConectorMP.Datos
 
         public void fLeeDocumentos(Parametros oParametros, string bitacoraProceso)
         {
-            string sStrKey = string.Empty, nombreArchivoBitacora = string.Empty;
+            string fechaHora = string.Empty, nombreArchivoBitacora = string.Empty;
             int iRes;
             StringBuilder sPalabra = new StringBuilder(256);
             StringBuilder sError = new StringBuilder(256);
@@ -120,15 +120,15 @@ namespace ConectorMP.Datos
 
                 return;
             }
-            int ini = 0;
+            int vuelta = 0;
             #region ciclo de documentos por lectura WEB 
             // Two passes over the store orders: pass 0 reads orders of registered customers, pass
-            // 1 reads walk-in orders; ini is also handed to the reader, the document lookup and
+            // 1 reads walk-in orders; vuelta is also handed to the reader, the document lookup and
             // ActualizaEcommerce, so it must stay 0 or 1.
-            while (ini < 2)
+            while (vuelta < 2)
             {
 
-                OrderModel[] ordenes = Genericos.Lectura_WEB(oParametros, oConfiguraWeb, bitacoraProceso, ini);
+                OrderModel[] ordenes = Genericos.Lectura_WEB(oParametros, oConfiguraWeb, bitacoraProceso, vuelta);
 
                 for (int i = 0; i < ordenes.Length; i++)
                 {
@@ -140,13 +140,13 @@ namespace ConectorMP.Datos
                     oDocumentos = new Documentos();
                     // The timestamp has one-second resolution; two orders with the same id in the
                     // same second would share a file name.
-                    sStrKey = DateTime.Now.ToString("dd_MM_yyyy_HHmmss");
+                    fechaHora = DateTime.Now.ToString("dd_MM_yyyy_HHmmss");
 
                     // The log file is created empty up front so each order has its own file named
                     // by order id and timestamp before anything is written.
-                    StreamWriter bitacora = new StreamWriter(Application.StartupPath + "\\Bitacora\\Bitacora " + oOrderModel.Id + "_" + sStrKey + ".txt");
+                    StreamWriter bitacora = new StreamWriter(Application.StartupPath + "\\Bitacora\\Bitacora " + oOrderModel.Id + "_" + fechaHora + ".txt");
                     bitacora.Close();
-                    nombreArchivoBitacora = Application.StartupPath + "\\Bitacora\\Bitacora " + oOrderModel.Id + "_" + sStrKey + ".txt";
+                    nombreArchivoBitacora = Application.StartupPath + "\\Bitacora\\Bitacora " + oOrderModel.Id + "_" + fechaHora + ".txt";
                     #region buscar o alta del documento
                     // Without a currency the customer and the document cannot be set up, so the
                     // order is skipped.
@@ -159,16 +159,16 @@ namespace ConectorMP.Datos
                     #region asignar cliente
                     // Walk-in orders always use the counter customer code from the parameters and
                     // never create or modify a customer record.
-                    if (ini == 1) // documento de mostrador
+                    if (vuelta == 1) // documento de mostrador
                     {
                         oDocumentos.CodigoCliente = oParametros.Mostrador;
                         if (!oOrderModel.OrderInfo.CurrencyCode.Trim().Equals("MXN"))
                         {
-                            string oRespuesta_Dolares = clienteServicio.AsignarMonedaExtranjeraCliente(oOrderModel, nombreArchivoBitacora);
+                            string respuestaMoneda = clienteServicio.AsignarMonedaExtranjeraCliente(oOrderModel, nombreArchivoBitacora);
                             // Either of these codes in the reply means the currency could not be
                             // set on the customer, so the order is skipped.
-                            if (oRespuesta_Dolares.Contains("99999")) continue;
-                            if (oRespuesta_Dolares.Contains("99998")) continue;
+                            if (respuestaMoneda.Contains("99999")) continue;
+                            if (respuestaMoneda.Contains("99998")) continue;
                         }
                     }
                     else // documento de cliente registrado
@@ -267,9 +267,9 @@ namespace ConectorMP.Datos
                             // only when the customer record could be located.
                             if (iRes == 0 && !oOrderModel.OrderInfo.CurrencyCode.Trim().Equals("MXN"))
                             {
-                                string oRespuesta_Dolares = clienteServicio.AsignarMonedaExtranjeraCliente(oOrderModel, nombreArchivoBitacora);
-                                if (oRespuesta_Dolares.Contains("99999")) continue;
-                                if (oRespuesta_Dolares.Contains("99998")) continue;
+                                string respuestaMoneda = clienteServicio.AsignarMonedaExtranjeraCliente(oOrderModel, nombreArchivoBitacora);
+                                if (respuestaMoneda.Contains("99999")) continue;
+                                if (respuestaMoneda.Contains("99998")) continue;
                             }
 
                             oDocumentos.Error = oSDK_Comercial.fModificaClienteProv(oOrderModel, oParametros).ToString();
@@ -317,7 +317,7 @@ namespace ConectorMP.Datos
                     #region datos de la direccion fiscal
                     // The fiscal address is updated only for registered customers, never for the
                     // counter customer.
-                    if (ini == 0)
+                    if (vuelta == 0)
                     {
                         iRes = oSDK_Comercial.fInsertaDatoDireccion(oDocumentos, oOrderModel);
                         if (iRes != 0)
@@ -345,7 +345,7 @@ namespace ConectorMP.Datos
                                 "on C.cIdConceptoDocumento = D.cIdConceptoDocumento where cReferencia = '" +
                                 oOrderModel.Id.ToString().Replace("'", "''") + "' and cafectado = 1 " +
                                 "and C.cCodigoConcepto = '" +
-                                (ini == 1 ? oParametros.Nota : oParametros.Factura) + "'", "CIDDOCUMENTO");
+                                (vuelta == 1 ? oParametros.Nota : oParametros.Factura) + "'", "CIDDOCUMENTO");
                     // id del concepto
                     if (sDocumento == "#")
                     {
@@ -369,7 +369,7 @@ namespace ConectorMP.Datos
                         Genericos.fImprimeBitacora(nombreArchivoBitacora, "El Documento " + oOrderModel.Id
                                                                         + " pertenece al folio: " + oDocumentos.Serie + oDocumentos.Folio, "0");
 
-                        if (ini == 0) // documento de cliente registrado conectorMP
+                        if (vuelta == 0) // documento de cliente registrado conectorMP
                         {
                             string sEstadoFolio = Genericos.Lectura_SQL(oParametros,
                                 "select TOP 1 cEstado from admFoliosDigitales where CIDDOCTO = " +
@@ -388,7 +388,7 @@ namespace ConectorMP.Datos
                             {
                                 Genericos.fImprimeBitacora(nombreArchivoBitacora, "El documento ya existe y será sincronizado en el Dramelin", "0");
                                 iRes = SDK_Comercial.fEntregEnDiscoXML(oParametros.Factura, oDocumentos.Serie, Convert.ToDouble(oDocumentos.Folio), 0, "");
-                                oDocumentos = Genericos.ActualizaEcommerce(oParametros, oDocumentos, oConfiguraWeb, ini, nombreArchivoBitacora);
+                                oDocumentos = Genericos.ActualizaEcommerce(oParametros, oDocumentos, oConfiguraWeb, vuelta, nombreArchivoBitacora);
                             }
 
                             // For states 0 and 1 stamping is turned off only for this update and
@@ -399,7 +399,7 @@ namespace ConectorMP.Datos
                                 string sTimbrar = oParametros.Timbrar;
                                 oParametros.Timbrar = "0";
                                 Genericos.fImprimeBitacora(nombreArchivoBitacora, "El documento ya existe y será sincronizado en el Dramelin", "0");
-                                oDocumentos = Genericos.ActualizaEcommerce(oParametros, oDocumentos, oConfiguraWeb, ini, nombreArchivoBitacora);
+                                oDocumentos = Genericos.ActualizaEcommerce(oParametros, oDocumentos, oConfiguraWeb, vuelta, nombreArchivoBitacora);
                                 oParametros.Timbrar = sTimbrar;
                             }
 
@@ -407,7 +407,7 @@ namespace ConectorMP.Datos
                         else
                         {
                             Genericos.fImprimeBitacora(nombreArchivoBitacora, "El documento ya existe y será sincronizado en el Dramelin", "0");
-                            oDocumentos = Genericos.ActualizaEcommerce(oParametros, oDocumentos, oConfiguraWeb, ini, nombreArchivoBitacora);
+                            oDocumentos = Genericos.ActualizaEcommerce(oParametros, oDocumentos, oConfiguraWeb, vuelta, nombreArchivoBitacora);
                         }
 
                         continue;
@@ -415,7 +415,7 @@ namespace ConectorMP.Datos
                     #endregion validar si el documento existe en el sistema comercial
                     #region alta del documento
                     // se inicia el proceso de alta del documento
-                    oSDK_Comercial.fAltaDocumento(ref oDocumentos, oOrderModel, oParametros, ini);
+                    oSDK_Comercial.fAltaDocumento(ref oDocumentos, oOrderModel, oParametros, vuelta);
 
                     // Si el resultado es diferente de cero hubo un error en la carga del documento
                     // se aborta la operación y se pase al siguiente documento
@@ -456,17 +456,17 @@ namespace ConectorMP.Datos
                         #region ciclo de conceptos
                         // una vez que el documento esta creado se procede a crear los movimientos
                         // esto se hace por medio de los datos obtenidos de la orden
-                        foreach (var f in oOrderModel.OrderProducts)
+                        foreach (var producto in oOrderModel.OrderProducts)
                         {
                             // se busca si el articulo esta en la base de datos
                             // en funcion del sku o la clave del producto
                             // y si no existe se da de alta
 
-                            iRes = SDK_Comercial.fBuscaProducto(f.ProductSku);
+                            iRes = SDK_Comercial.fBuscaProducto(producto.ProductSku);
                             if (iRes != 0)
                             {
 
-                                iRes = oSDK_Comercial.fAgregaProducto(f, oParametros, oConfiguraWeb);
+                                iRes = oSDK_Comercial.fAgregaProducto(producto, oParametros, oConfiguraWeb);
 
                                 if (iRes != 0)
                                 {
@@ -475,13 +475,13 @@ namespace ConectorMP.Datos
                                     if (iRes.Equals(201601) || !iRes.Equals(-237736448))
                                     {
                                         if (iRes == 201601)
-                                            Genericos.fImprimeBitacora(nombreArchivoBitacora, "Error al crear el producto " + f.ProductName + " SKU(" + f.ProductSku + "). por inconsistencia en la Unidad de peso y medida SAT.", "0");
+                                            Genericos.fImprimeBitacora(nombreArchivoBitacora, "Error al crear el producto " + producto.ProductName + " SKU(" + producto.ProductSku + "). por inconsistencia en la Unidad de peso y medida SAT.", "0");
                                         else
-                                            Genericos.fImprimeBitacora(nombreArchivoBitacora, "El producto SKU(" + f.ProductSku + ") no pudo ser generado", "0");
+                                            Genericos.fImprimeBitacora(nombreArchivoBitacora, "El producto SKU(" + producto.ProductSku + ") no pudo ser generado", "0");
                                     }
                                     else
                                     {
-                                        Genericos.fImprimeBitacora(nombreArchivoBitacora, "Error al crear el producto " + f.ProductSku, "0");
+                                        Genericos.fImprimeBitacora(nombreArchivoBitacora, "Error al crear el producto " + producto.ProductSku, "0");
                                     }
                                     oDocumentos.Error = iRes.ToString();
                                     // One product that cannot be created stops the line loop; the
@@ -490,28 +490,28 @@ namespace ConectorMP.Datos
                                 }
                             }
                             // agrega los renglones del documento
-                            if (f.Discount == 0)
-                                oSDK_Comercial.fAltaMovimiento(ref oDocumentos, f, string.Empty, oParametros, oConfiguraWeb);
+                            if (producto.Discount == 0)
+                                oSDK_Comercial.fAltaMovimiento(ref oDocumentos, producto, string.Empty, oParametros, oConfiguraWeb);
                             else
-                                oSDK_Comercial.fAltaMovimientoCDesct(ref oDocumentos, f, string.Empty, oParametros, oConfiguraWeb);
+                                oSDK_Comercial.fAltaMovimientoCDesct(ref oDocumentos, producto, string.Empty, oParametros, oConfiguraWeb);
 
                             // si hubo error terminamos el ciclo
                             if (oDocumentos.Error != "0")
                             {
                                 if (oDocumentos.Error == "99999")
                                 {
-                                    Genericos.fImprimeBitacora(nombreArchivoBitacora, "Error al crear el movimiento del documento  " + oOrderModel.Id + " " + f.ProductSku, "0");
+                                    Genericos.fImprimeBitacora(nombreArchivoBitacora, "Error al crear el movimiento del documento  " + oOrderModel.Id + " " + producto.ProductSku, "0");
                                     break;
                                 }
                                 else
                                 {
-                                    Genericos.fImprimeBitacora(nombreArchivoBitacora, "Error al crear el movimiento del documento " + oOrderModel.Id + " " + f.ProductSku, oDocumentos.Error);
+                                    Genericos.fImprimeBitacora(nombreArchivoBitacora, "Error al crear el movimiento del documento " + oOrderModel.Id + " " + producto.ProductSku, oDocumentos.Error);
                                     break;
                                 }
                             }
                             else
                             {
-                                Genericos.fImprimeBitacora(nombreArchivoBitacora, "Se creó el movimiento del documento " + oOrderModel.Id + " " + f.ProductSku, "0");
+                                Genericos.fImprimeBitacora(nombreArchivoBitacora, "Se creó el movimiento del documento " + oOrderModel.Id + " " + producto.ProductSku, "0");
                             }
                         }
                         #endregion
@@ -532,7 +532,7 @@ namespace ConectorMP.Datos
                             Genericos.fImprimeBitacora(nombreArchivoBitacora, "Se creó el documento  " + oOrderModel.Id + " " + oDocumentos.Serie + oDocumentos.Folio, "0");
                             // Only registered-customer documents are stamped, and only when
                             // Timbrar is "1"; walk-in notes go straight to the store update.
-                            if (ini == 0 && oParametros.Timbrar == "1")
+                            if (vuelta == 0 && oParametros.Timbrar == "1")
                             {
                                 oSDK_Comercial.fTimbra(oDocumentos, oParametros);
                                 if (oDocumentos.Error != "0")
@@ -555,7 +555,7 @@ namespace ConectorMP.Datos
                                     Genericos.fImprimeBitacora(nombreArchivoBitacora, "Documento Timbrado  " + oOrderModel.Id + " " + oDocumentos.Serie + oDocumentos.Folio, "0");
                                     // se guarda la CBB y el XML del documento y se guarda la información del documento para actualizar en la tienda web
                                     oDocumentos = Genericos.ActualizaEcommerce(oParametros, oDocumentos
-                                                                                , oConfiguraWeb, ini
+                                                                                , oConfiguraWeb, vuelta
                                                                                 , nombreArchivoBitacora);
                                 }
 
@@ -567,7 +567,7 @@ namespace ConectorMP.Datos
                             {
                                 // solo actualiza la tienda donde se le informa el ConectorOkComercial
                                 oDocumentos = Genericos.ActualizaEcommerce(oParametros, oDocumentos
-                                                                                , oConfiguraWeb, ini
+                                                                                , oConfiguraWeb, vuelta
                                                                                 , nombreArchivoBitacora);
 
                             }
@@ -579,7 +579,7 @@ namespace ConectorMP.Datos
                 }
                 // The company stays open across both passes and is closed only after both have
                 // finished.
-                ini++;
+                vuelta++;
             }
             #endregion ciclo de documentos por lectura WEB
 
